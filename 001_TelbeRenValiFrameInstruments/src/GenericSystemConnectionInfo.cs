@@ -1,0 +1,3 @@
+namespace TelbeRen.ValiFrame.Instruments
+{
+}

@@ -1,0 +1,20 @@
+using Prism.Regions;
+using System.Windows.Controls;
+
+namespace TelbeRen.WpfApplicationBase.Views
+{
+    /// <summary>
+    /// Interaction logic for ConnectionSetupView.xaml
+    /// </summary>
+    public partial class ConnectionSetupView : UserControl
+    {
+        /// <summary>
+        /// The region manager is injected but not used here; the region inside is filled by the
+        /// view model's navigation.
+        /// </summary>
+        public ConnectionSetupView(IRegionManager regionManager)
+        {
+            this.InitializeComponent();
+        }
+    }
+}

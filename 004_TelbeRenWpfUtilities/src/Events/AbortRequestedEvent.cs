@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace TelbeRen.WpfUtilities.Events
+{
+    /// <summary>
+    /// Application Abort command event
+    /// </summary>
+    public class AbortRequestedEvent : PubSubEvent
+    {
+    }
+}
