@@ -1,5 +1,3 @@
-using TelbeRen.ValiFrame.Core;
-using TelbeRen.ValiFrame.Documentation;
 using System;
 using System.IO;
 using System.Linq;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using TelbeRen.ValiFrame.Instruments.IViConnectivity;
-using TelbeRen.ValiFrame.Instruments.IVi.VIDSO;
 
 namespace TelbeRen.ValiFrame.Instruments
 {
@@ -493,6 +491,11 @@ namespace TelbeRen.ValiFrame.Instruments
             return this.GetResult(measString, source1, source2);
         }
 
+        public ScopeMeasResult GetResult(string measurement, ScopeSourceE source)
+        {
+            return this.GetResult(measurement, source, ScopeSourceE.NoSource);
+        }
+
         public ScopeMeasResult GetResult(DsoMeasE measType, ScopeSourceE source)
         {
             // A single-source result uses NoSource as the second source, which maps to an empty
@@ -528,7 +531,7 @@ namespace TelbeRen.ValiFrame.Instruments
             command.Append(GetClockMethodCommand());
             command.Append(":SOUR ");
             command.Append(source);
-            SendCommand(command.ToScpiString());
+            SendCommand(command.ToString());
         }
 
         [InstrumentOption(OptionName = "E2688A High-Speed Serial Data Analysis or N5400A/N5401A EZJIT+")]

@@ -702,7 +702,7 @@ namespace TelbeRen.ValiFrame.Instruments
 			SetTriggerSweep(setup.TriggerSweep);
 			SetTriggerMode(DsoTriggerModeE.Edge);
 			VFTriggerEdgeSetup edge;
-			edge.Source = setup.TriggerSource;
+			edge.Source = ToTriggerSource(setup.TriggerSource);
 			edge.Slope = DsoTriggerSlopeE.Positive;
 			SetTriggerEdgeMode(edge);
 			SetTriggerLevel(setup.TriggerSource, setup.TriggerLevel);
@@ -843,7 +843,7 @@ namespace TelbeRen.ValiFrame.Instruments
 			SetTriggerSweep(DsoTriggerSweepE.RollMode);
 			SetTriggerMode(DsoTriggerModeE.Edge);
 			VFTriggerEdgeSetup edge;
-			edge.Source = setup.TriggerSource;
+			edge.Source = ToTriggerSource(setup.TriggerSource);
 			edge.Slope = DsoTriggerSlopeE.Positive;
 			SetTriggerEdgeMode(edge);
 			SetTriggerLevel(setup.TriggerSource, setup.TriggerLevel);

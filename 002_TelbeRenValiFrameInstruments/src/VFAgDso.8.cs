@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using TelbeRen.ValiFrame.Base;
 using System.Threading;
-using B = TelbeRen.Base;
-using System.Runtime.CompilerServices;
-using TelbeRen.ValiFrame.Instruments.Capabilities;
 
 namespace TelbeRen.ValiFrame.Instruments
 {

@@ -330,7 +330,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <summary>
         /// Get/Set channel input coupling (AC, DC)
         /// </summary>
-        public void SetCoupling(ChannelCouplingE coupling)
+        public void SetCoupling(CouplingE coupling)
         {
             Coupling.Set(coupling);
         }
@@ -338,7 +338,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <summary>
         /// Get/Set channel input coupling (AC, DC)
         /// </summary>
-        public ChannelCouplingE GetCoupling()
+        public CouplingE GetCoupling()
         {
             return Coupling.Get();
         }
@@ -346,13 +346,13 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <summary>
         /// Get/Set channel input coupling (AC, DC)
         /// </summary>
-        private IInstrumentParameter<ChannelCouplingE> Coupling
+        private IInstrumentParameter<CouplingE> Coupling
         {
             get
             {
                 // A new parameter object is built on every access, so nothing is cached between a
                 // Set and a Get; each call goes to the instrument.
-                return new ScpiParameter<ChannelCouplingE>(m_Parent, m_Chan + ":INPut", default(ChannelCouplingE));
+                return new ScpiParameter<CouplingE>(m_Parent, m_Chan + ":INPut", default(CouplingE));
             }
         }
         #endregion
