@@ -386,7 +386,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // Only UXR scopes report their channel count; others keep the preset value of 4.
             if (IsUxr)
-                m_NumberOfChannels = int.Parse(QueryString(":SYSTem:CAPability:CHANnel? COUNT").Trim('"'));
+                m_NumberOfChannels = int.Parse(QueryString(":SYSTem:CAPability:CHANnel? COUNT").Trim().Trim('"'));
 
             return m_NumberOfChannels;
         }

@@ -190,12 +190,12 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public bool GetProcessingComplete()
         {
-            return QueryString(":PDER?") == "+1";
+            return QueryString(":PDER?").Trim() == "+1";
         }
 
         public bool GetAcquisitionComplete()
         {
-            return QueryString(":ADER?") == "+1";
+            return QueryString(":ADER?").Trim() == "+1";
         }
 
         private string MonthStringToIntString(string monthString, string correspondingScpiCommand)
@@ -275,7 +275,7 @@ namespace TelbeRen.ValiFrame.Instruments
         public bool WaitOperationComplete()
         {
             // This compares to exactly "1", whereas the :PDER? and :ADER? checks compare to "+1".
-            return QueryString("*OPC?").Equals("1");
+            return QueryString("*OPC?").Trim().Equals("1");
         }
 
         #endregion
@@ -459,7 +459,6 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             if (!Connected)
                 return;
-            string lane = GetLaneIdentifier(eqSource);
             string boolValue = value.ToScpiString();
 
             if (source == ScopeSourceE.EQUALIZER)
@@ -470,7 +469,7 @@ namespace TelbeRen.ValiFrame.Instruments
                     SendCommand(":SPRocessing:CTLequalizer:DISPlay " + boolValue);
                 else
                 {
-                    var cmd = lane + $":EQUalizer:CTLE:STATe {boolValue}";
+                    var cmd = GetLaneIdentifier(eqSource) + $":EQUalizer:CTLE:STATe {boolValue}";
                     SendCommand(cmd);
                 }
             }

@@ -70,12 +70,12 @@ namespace TelbeRen.ValiFrame.Instruments
         public DsoTriggerSweepE GetTriggerSweep()
         {
             // A reply that matches none of the cases, including an empty one, leaves the AUTO
-            // default in place. The reply must equal the short form exactly; a trailing newline or
-            // the long form will not match.
+            // default in place. The trimmed reply must equal the short form exactly; the long form
+            // will not match.
             DsoTriggerSweepE mode = DsoTriggerSweepE.dtsAUTO;
             string response = "AUTO";
             response = this.QueryString(":TRIGger:SWEep?");
-            switch (response)
+            switch (response.Trim())
             {
                 case "AUTO":
                     mode = DsoTriggerSweepE.dtsAUTO;

@@ -316,9 +316,9 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetTriggerSequenceTermGlitch(VFTriggerSetup trigger) {
             var channel = trigger.GetTriggerSource();
             SendCommand(":TRIGger:SEQuence:TERM" + channel + " GLITch" + channel);
-            SendCommand(":TRIGger:GLITch2:SOURce CHANnel" + channel);
-            SendCommand(":TRIGger:GLITch2:POLarity " + trigger.GetGlitchPolarity());
-            SendCommand(":TRIGger:GLITch2:WIDTh " + trigger.GetGlitchWidth());
+            SendCommand(":TRIGger:GLITch" + channel + ":SOURce CHANnel" + channel);
+            SendCommand(":TRIGger:GLITch" + channel + ":POLarity " + trigger.GetGlitchPolarity());
+            SendCommand(":TRIGger:GLITch" + channel + ":WIDTh " + trigger.GetGlitchWidth());
             SendCommand(":TRIGger:LEVel CHANnel" + channel + ", " +
                         trigger.GetTriggerLevel());
         }

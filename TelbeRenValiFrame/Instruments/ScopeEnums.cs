@@ -464,11 +464,17 @@ namespace TelbeRen.ValiFrame.Instruments
         t_pattern_end_point
     }
 
+    /// <summary>
+    /// The keywords SETup, HOLD and SHOLd come first, so they are the names sent.
+    /// </summary>
     public enum DsoTriggerSetupViolationModeE
     {
-        Setup,
-        Hold,
-        SetupHold
+        SETup,
+        HOLD,
+        SHOLd,
+        Setup = SETup,
+        Hold = HOLD,
+        SetupHold = SHOLd
     }
 
     public enum DsoTriggerViolationEdgeE

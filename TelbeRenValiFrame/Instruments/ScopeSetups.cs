@@ -118,65 +118,56 @@ namespace TelbeRen.ValiFrame.Instruments
     }
 
     /// <summary>
-    /// One term of a sequence trigger, on the channel its source names.
+    /// One term of a sequence trigger, on the channel its source names; Slope is a glitch's
+    /// polarity.
     /// </summary>
     public abstract class VFTriggerSetup
     {
-        private readonly DsoTriggerSourceE m_Source;
-        private readonly DsoTriggerSlopeE m_Slope;
-        private readonly double m_Level;
-        private readonly double m_Width;
-
-        protected VFTriggerSetup(DsoTriggerSourceE source, DsoTriggerSlopeE slope, double level, double width)
-        {
-            m_Source = source;
-            m_Slope = slope;
-            m_Level = level;
-            m_Width = width;
-        }
+        public DsoTriggerSourceE Source;
+        public DsoTriggerSlopeE Slope;
+        public double Level;
 
         /// <summary>
         /// The number of the source's channel.
         /// </summary>
         public int GetTriggerSource()
         {
-            return (int)m_Source;
+            return (int)Source;
         }
 
         public DsoTriggerSlopeE GetSlope()
         {
-            return m_Slope;
+            return Slope;
         }
 
         public double GetTriggerLevel()
         {
-            return m_Level;
+            return Level;
         }
 
         public DsoTriggerSlopeE GetGlitchPolarity()
         {
-            return m_Slope;
+            return Slope;
         }
 
-        public double GetGlitchWidth()
-        {
-            return m_Width;
-        }
+        public abstract double GetGlitchWidth();
     }
 
     public class VFTriggerEdgeSetupClass : VFTriggerSetup
     {
-        public VFTriggerEdgeSetupClass(VFTriggerEdgeSetup setup, double level)
-            : base(setup.Source, setup.Slope, level, 0)
+        public override double GetGlitchWidth()
         {
+            return 0;
         }
     }
 
     public class VFTriggerGlitchSetupClass : VFTriggerSetup
     {
-        public VFTriggerGlitchSetupClass(VFTriggerGlitchSetup setup, double level)
-            : base(setup.Source, setup.Polarity, level, setup.Width)
+        public double Width;
+
+        public override double GetGlitchWidth()
         {
+            return Width;
         }
     }
 

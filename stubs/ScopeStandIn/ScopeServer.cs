@@ -182,7 +182,7 @@ namespace ScopeStandIn
         {
             private static readonly Regex s_Keyword = new Regex("^[A-Za-z_][A-Za-z0-9_]*$");
             private static readonly Regex s_Suffix = new Regex("^(.*?)([0-9]*)$");
-            private static readonly Regex s_EnumPrefix = new Regex("^(dtcwe|dtstv|dtlf|dtsl|dtpw|dtm|dts|gtpc|gtm|dpl)(?=[A-Z0-9])");
+            private static readonly Regex s_EnumPrefix = new Regex("^(dtcweE|dtstv|dtlf|dtsl|dtpw|dtm|dts|gtpc|gtm|dpl)");
 
             public string Header;
             public bool IsQuery;
