@@ -109,7 +109,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // An empty reply or "OFF" means no scope RJ is being removed. In that case the method
             // returns false with rmsRJ set to 0 rather than parsing the reply.
-            string result = this.QueryString(":MEASure:RJDJ:SCOP:RJ?");
+            string result = this.QueryString(":MEASure:RJDJ:SCOP:RJ?").Trim();
 
             switch (result)
             {
@@ -152,7 +152,7 @@ namespace TelbeRen.ValiFrame.Instruments
         [InstrumentOption("N5400A/N5401A EZJIT+")]
         public double GetRandomJitterSpecified()
         {
-            string result = this.QueryString(":MEASure:RJDJ:RJ?");
+            string result = this.QueryString(":MEASure:RJDJ:RJ?").Trim();
 
             switch (result)
             {

@@ -644,7 +644,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void MaskSave(string filename) {
             if (!Connected)
                 return;
-            SendCommand(":MTES:AMAS:SAVE " + filename);
+            SendCommand(":MTES:AMAS:SAVE \"" + (filename ?? "").Replace("\"", "\"\"") + "\"");
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return false;
-			return QueryBool("Mask Stop on Failure", ":MTES:SOF?");
+			return QueryBool("Mask Stop on Failure", ":MTES:RUM:SOF?");
 		}
 
 		/// <summary>
@@ -671,7 +671,7 @@ namespace TelbeRen.ValiFrame.Instruments
 				return false;
 			}
 			string strImpedance;
-			strImpedance = QueryString(":MTESt:IMPedance?");
+			strImpedance = QueryString(":MTESt:IMPedance?").Trim();
 			if (strImpedance.StartsWith("N"))
 				impedance = MaskImpedanceE.FiftyOhms;    // FIFTy => NORMal
 			else if (strImpedance.Equals("IMP75"))
@@ -1230,7 +1230,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		public ScopeSourceE GetWaveformSource()
 		{
 		    // Without a connection Channel1 is returned instead of querying.
-		    return Connected ? VFUtilities.ParseEnum<ScopeSourceE>(QueryString(":WAVeform:SOURce?")) : ScopeSourceE.Channel1;
+		    return Connected ? VFUtilities.ParseScpiStringToEnum<ScopeSourceE>(QueryString(":WAVeform:SOURce?")) : ScopeSourceE.Channel1;
 		}
 
         #endregion Waveform methods (implements IVFScopeWaveform)

@@ -140,13 +140,10 @@ namespace TelbeRen.ValiFrame.Instruments
     }
 
     /// <summary>
-    /// The lane is looked up before validation, so a bad eqSource can fail before the pole-count
-    /// check.
+    /// The pole count is checked first; the lane is looked up only on firmware with lanes.
     /// </summary>
     public void SetEqualCtleNumberOfPoles(int nPoles, EqualizerSourceE eqSource = EqualizerSourceE.EqualizerCtle)
     {
-      var cmdHeader = GetLaneIdentifier(eqSource);
-
       if (nPoles != 2 && nPoles != 3)
       {
         throw new ArgumentException("Currently only 2 or 3 poles are supported!");
@@ -158,7 +155,7 @@ namespace TelbeRen.ValiFrame.Instruments
       }
       else
       {
-        cmdHeader = cmdHeader + ":EQUalizer:CTLE:NUMP POLE";
+        var cmdHeader = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:NUMP POLE";
         SendCommand(cmdHeader + nPoles.ToString());
       }
     }

@@ -2,6 +2,7 @@
 // it, and call its public members as named on the command line.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -19,7 +20,7 @@ namespace DsoHost
             {
                 Console.Error.WriteLine("usage: DsoHost <address>|offline [<member> [<argument>...]]...");
                 Console.Error.WriteLine("  e.g. DsoHost TCPIP0::127.0.0.1::5025::SOCKET GetChannel 1 SetScale 0.1 GetScale");
-                Console.Error.WriteLine("  arguments: numbers, enum names, true/false, null, a|b for arrays, Field=value,Field=value");
+                Console.Error.WriteLine("  arguments: numbers, enum names, true/false, null, a|b for arrays and lists, Field=value,Field=value");
                 Console.Error.WriteLine("  for structs and classes, TypeName:Field=value for a derived class");
                 return 2;
             }
@@ -138,6 +139,8 @@ namespace DsoHost
                     value = array;
                     return true;
                 }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    return TryConvert(text, type.GetGenericArguments()[0].MakeArrayType(), out object items) && (value = Activator.CreateInstance(type, items)) != null;
                 if (type == typeof(string))
                     value = text;
                 else if (type.IsEnum)
