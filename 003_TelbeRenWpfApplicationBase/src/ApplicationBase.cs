@@ -1,5 +1,6 @@
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Logging;
+using TelbeRen.WpfApplicationBase.Temp;
 using TelbeRen.WpfApplicationBase.ViewModels;
 using TelbeRen.WpfApplicationBase.Views;
 using TelbeRen.WpfUtilities;
@@ -55,6 +56,9 @@ namespace TelbeRen.WpfApplicationBase
             // already produce the crash package.
             this.DispatcherUnhandledException += ApplicationBase_DispatcherUnhandledException;
 
+            // The progress bar's brushes are looked up in the application's resources.
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/TelbeRen.WpfApplicationBase;component/src/Resources/Brushes.xaml", UriKind.Relative) });
+
             base.OnStartup(e);
         }
 
@@ -73,6 +77,10 @@ namespace TelbeRen.WpfApplicationBase
             // and dates parse the same on every machine.
             VFCulture.SetCultureInvariantOnCurrentThread();
 
+            // The splash is up while the launch window is created; the close queued by ShowSplash
+            // runs once start-up is done.
+            ShowSplash();
+
             // The instance is kept so the splash close handler can activate it later.
             m_LaunchWindow = Container.Resolve<LaunchWindow>();
          
@@ -85,10 +93,13 @@ namespace TelbeRen.WpfApplicationBase
 
             // Register types
             containerRegistry.RegisterSingleton<ProgressBarViewModel>();
-            // ProgressBarViewModel and IProgressBar are registered as separate singletons;
-            // resolving them may give two distinct instances.
+            // ProgressBarViewModel and IProgressBar are registered as separate singletons of one
+            // type; the container hands out the same instance for both.
             containerRegistry.RegisterSingleton<IProgressBar, ProgressBarViewModel>();
             containerRegistry.RegisterSingleton<ILoggerProgressBar, VFLoggerProgressBar>();
+            // One instance, so the launch window and the connection page share the command states.
+            containerRegistry.RegisterSingleton<IApplicationCommands, ApplicationCommands>();
+            containerRegistry.RegisterForNavigation<ConnectionSetupView>(WpfUtilities.Constants.Constants.ConnectionMainView);
             Services.RegisterUserInteraction(new ValiFrame.UserInterface.VisualUserInteraction());
         }
 

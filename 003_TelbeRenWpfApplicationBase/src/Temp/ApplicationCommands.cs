@@ -12,13 +12,13 @@ namespace TelbeRen.WpfApplicationBase.Temp
     /// </summary>
     public class ApplicationCommands : BindableBase, IApplicationCommands
     {
-        private CommandStateE m_ApplyCommandState;
-        private CommandStateE m_ResetCommandState;
-        private CommandStateE m_LoadCommandState;
-        private CommandStateE m_SaveCommandState;
-        private CommandStateE m_AbortCommandState;
-        private CommandStateE m_RestartCommandState;
-        private CommandStateE m_StopCommandState;
+        private CommandStateE m_ApplyCommandState = CommandStateE.Disabled;
+        private CommandStateE m_ResetCommandState = CommandStateE.Disabled;
+        private CommandStateE m_LoadCommandState = CommandStateE.Disabled;
+        private CommandStateE m_SaveCommandState = CommandStateE.Disabled;
+        private CommandStateE m_AbortCommandState = CommandStateE.Disabled;
+        private CommandStateE m_RestartCommandState = CommandStateE.Disabled;
+        private CommandStateE m_StopCommandState = CommandStateE.Disabled;
 
         #region Properties
         /// <summary>

@@ -59,7 +59,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
                 {
                     // Opens the file with the shell's default handler for .txt; a missing
                     // association lands in the catch.
-                    Process.Start(changelogPath);
+                    Process.Start(new ProcessStartInfo(changelogPath) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {
@@ -98,7 +98,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
         {
             try
             {
-                Process.Start("http://www.vendor.example");
+                Process.Start(new ProcessStartInfo("http://www.vendor.example") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

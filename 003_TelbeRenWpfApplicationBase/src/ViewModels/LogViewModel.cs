@@ -79,7 +79,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
                 {
                     // Opens the file with whatever program the shell associates with its
                     // extension.
-                    Process.Start(VFLogger.Instance.Filename);
+                    Process.Start(new ProcessStartInfo(VFLogger.Instance.Filename) { UseShellExecute = true });
                 }
                 catch (Exception e)
                 {

@@ -1,5 +1,6 @@
 using Prism.Regions;
 using System.Windows.Controls;
+using TelbeRen.WpfApplicationBase.ViewModels;
 
 namespace TelbeRen.WpfApplicationBase.Views
 {
@@ -15,6 +16,7 @@ namespace TelbeRen.WpfApplicationBase.Views
         public ConnectionSetupView(IRegionManager regionManager)
         {
             this.InitializeComponent();
+            Loaded += (sender, e) => (DataContext as ConnectionSetupViewModel)?.LoadedCommand.Execute();
         }
     }
 }

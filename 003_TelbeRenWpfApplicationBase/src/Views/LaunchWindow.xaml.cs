@@ -14,12 +14,13 @@ namespace TelbeRen.WpfApplicationBase.Views
     public partial class LaunchWindow : Window
     {
         /// <summary>
-        /// The region manager is injected but not used; navigation controls are named in XAML with
-        /// no handlers attached here.
+        /// The region manager is injected but not used; navigation controls are bound in XAML, and
+        /// loading runs the view model's LoadedCommand.
         /// </summary>
         public LaunchWindow(IRegionManager regionManager)
         {
             this.InitializeComponent();
+            Loaded += (sender, e) => (DataContext as LaunchWindowViewModel)?.LoadedCommand.Execute();
         }
     }
 }

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using Prism.Regions;
+using TelbeRen.ValiFrame.Base.UserInteraction;
+using TelbeRen.ValiFrame.Logging;
+using TelbeRen.WpfUtilities.Services;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelbeRen.WpfApplicationBase.Tests
+{
+    /// <summary>
+    /// Records navigation requests and answers them with the given result, as a region manager
+    /// without WPF would.
+    /// </summary>
+    internal class RecordingRegionManager : IRegionManager
+    {
+        public List<string> Requests { get; } = new List<string>();
+        public bool Succeeds { get; set; } = true;
+
+        public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback)
+        {
+            Requests.Add(regionName + "/" + source);
+            navigationCallback(new NavigationResult(new NavigationContext(source), Succeeds, Succeeds ? null : new Exception("no view")));
+        }
+    }
+
+    internal class RecordingProgressBar : IProgressBar
+    {
+        public List<string> Calls { get; } = new List<string>();
+
+        public void UpdateProgress(double progressValue) => Calls.Add("progress " + progressValue);
+        public void UpdateSeverity(VFLogSeverityE severity) => Calls.Add("severity " + severity);
+        public void ResetProgress() => Calls.Add("reset");
+        public void CompleteProgress() => Calls.Add("complete");
+    }
+
+    internal class RecordingUserInteraction : IUserInteraction
+    {
+        public List<string> Messages { get; } = new List<string>();
+
+        public void ShowMessage(string message, string caption) => Messages.Add(caption + ": " + message);
+    }
+}
