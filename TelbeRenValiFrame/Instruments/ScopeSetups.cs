@@ -264,11 +264,10 @@ namespace TelbeRen.ValiFrame.Instruments
     }
 
     /// <summary>
-    /// One triggered acquisition of a source, read back as a bit pattern.
+    /// One triggered acquisition of a source, read with a threshold at a data rate.
     /// </summary>
-    public class VFScopeDigitizeSetup
+    public abstract class VFScopeAcquisitionSetup
     {
-        public DsoTriggerSweepE TriggerSweep { get; set; }
         public ScopeSourceE TriggerSource { get; set; }
         public double TriggerLevel { get; set; }
         public double TriggerOffset { get; set; }
@@ -280,18 +279,18 @@ namespace TelbeRen.ValiFrame.Instruments
     }
 
     /// <summary>
-    /// One acquisition of a source, searched for a bit pattern.
+    /// An acquisition read back as a bit pattern.
     /// </summary>
-    public class VFScopePatternSearchSetup
+    public class VFScopeDigitizeSetup : VFScopeAcquisitionSetup
     {
-        public ScopeSourceE TriggerSource { get; set; }
-        public double TriggerLevel { get; set; }
-        public double TriggerOffset { get; set; }
-        public int NrOfSamples { get; set; }
-        public double SampleRate { get; set; }
-        public ScopeSourceE Source { get; set; }
-        public double Threshold { get; set; }
-        public double DataRate { get; set; }
+        public DsoTriggerSweepE TriggerSweep { get; set; }
+    }
+
+    /// <summary>
+    /// An acquisition searched for a bit pattern.
+    /// </summary>
+    public class VFScopePatternSearchSetup : VFScopeAcquisitionSetup
+    {
         public string Pattern { get; set; }
     }
 
