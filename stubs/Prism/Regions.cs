@@ -26,14 +26,12 @@ namespace Prism.Regions
 
     public class NavigationResult
     {
-        public NavigationResult(NavigationContext context, bool? result, Exception error = null)
+        public NavigationResult(bool? result, Exception error = null)
         {
-            Context = context;
             Result = result;
             Error = error;
         }
 
-        public NavigationContext Context { get; }
         public bool? Result { get; }
         public Exception Error { get; }
     }
@@ -129,11 +127,11 @@ namespace Prism.Regions
 
                 host.Content = view;
                 Aware<INavigationAware>(view)?.OnNavigatedTo(context);
-                navigationCallback(new NavigationResult(context, true));
+                navigationCallback(new NavigationResult(true));
             }
             catch (Exception ex)
             {
-                navigationCallback(new NavigationResult(context, false, ex));
+                navigationCallback(new NavigationResult(false, ex));
             }
         }
 

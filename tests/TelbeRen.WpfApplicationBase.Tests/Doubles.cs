@@ -22,7 +22,7 @@ namespace TelbeRen.WpfApplicationBase.Tests
         public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback)
         {
             Requests.Add(regionName + "/" + source);
-            navigationCallback(new NavigationResult(new NavigationContext(source), Succeeds, Succeeds ? null : new Exception("no view")));
+            navigationCallback(new NavigationResult(Succeeds, Succeeds ? null : new Exception("no view")));
         }
     }
 
