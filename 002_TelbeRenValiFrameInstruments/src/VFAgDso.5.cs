@@ -124,14 +124,10 @@ namespace TelbeRen.ValiFrame.Instruments
             // An empty reply returns false, but a reply of only whitespace or newline characters
             // passes this check and reaches the parsing below.
             if (response.Equals("")) return false;
-            // Reads the channel number from the last two characters of the reply, so this runs for
-            // every reply of two or more characters, before the prefix is checked. A reply shorter
-            // than two characters throws from Substring, and a reply whose last two characters are
-            // not an integer throws from int.Parse. An AUX reply must therefore end in digits for
-            // the AUX branch to be reached.
-            int channelNum = int.Parse(response.Substring(response.Length - 2));
+            // The channel number is read from the last two characters of a CHAN reply.
             if (response.StartsWith("CHAN"))
             {
+                int channelNum = int.Parse(response.Substring(response.Length - 2));
                 triggerSetup.Source = GetChannelByNumber(channelNum);
             }
             else if (response.StartsWith("AUX"))
@@ -212,11 +208,9 @@ namespace TelbeRen.ValiFrame.Instruments
 
             response = this.QueryString(":TRIGger:GLITch:SOURce?");
             if (response.Equals("")) return false;
-            // The number is parsed before the CHAN/AUX prefix is checked, so a source reply must
-            // end in two characters that int.Parse accepts, or this throws before any branch runs.
-            int num = int.Parse(response.Substring(response.Length - 2));
             if (response.StartsWith("CHAN"))
             {
+                int num = int.Parse(response.Substring(response.Length - 2));
                 glitchSetup.Source = GetChannelByNumber(num);
             }
             else if (response.StartsWith("AUX"))
@@ -310,12 +304,9 @@ namespace TelbeRen.ValiFrame.Instruments
             response = this.QueryString(":TRIGger:ADVanced:COMM:SOURce?");
             if (response.Equals("")) return false;
 
-            // The number is taken from the last two characters before the prefix is checked; a
-            // one-character reply, or one ending in non-numeric text, throws here rather than
-            // returning false.
-            int num = int.Parse(response.Substring(response.Length - 2));
             if (response.StartsWith("CHAN"))
             {
+                int num = int.Parse(response.Substring(response.Length - 2));
                 commSetup.Source = GetChannelByNumber(num);
             }
             else if (response.StartsWith("AUX"))
@@ -532,12 +523,9 @@ namespace TelbeRen.ValiFrame.Instruments
             
             response = QueryString(":TRIGger:ADVanced:STATe:CLOCk?");
             if (response.Equals("")) return false;
-            // Runs before the DONT branch is tested, so a clock reply of DONTcare reaches
-            // int.Parse with its last two letters and throws. The DontCare flag is only set when
-            // those last two characters parse as an integer.
-            int num = int.Parse(response.Substring(response.Length - 2));
             if (response.StartsWith("CHAN"))
             {
+                int num = int.Parse(response.Substring(response.Length - 2));
                 stateSetup.ClockSource = GetChannelByNumber(num);
             }
             else if (response.StartsWith("DONT"))
@@ -777,12 +765,11 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="stvSetup"></param>
         public bool GetTriggerAdvancedStandardTVMode(out VFTriggerAdvancedStandardTVSetup stvSetup)
         {
-            // The reply is compared with the enum member name, not with the L525 string that the
-            // Set method sends. Anything that does not start with that name, including an empty
-            // reply, is reported as 625 lines.
+            // The reply is compared with the L525 string that the Set method sends. Anything else,
+            // including an empty reply, is reported as 625 lines.
             string response = QueryString(":TRIGger:ADVanced:TV:MODE?");
 
-            if (response.StartsWith(DsoTriggerSTVModedE.dtstv525Lines.ToString()))
+            if (response.StartsWith("L525"))
             {
                 stvSetup.Mode = DsoTriggerSTVModedE.dtstv525Lines;
             }

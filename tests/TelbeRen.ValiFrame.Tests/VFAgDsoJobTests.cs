@@ -164,6 +164,27 @@ namespace TelbeRen.ValiFrame.Tests
         }
 
         [Fact]
+        public void TvModeDontCareAndAuxSourcesReadBack()
+        {
+            using (StandIn standIn = new StandIn("sample-answers.txt"))
+            {
+                VFAgDso dso = Connect(standIn);
+                dso.SetTriggerAdvancedStandardTVMode(new VFTriggerAdvancedStandardTVSetup { Mode = DsoTriggerSTVModedE.dtstv525Lines, Field = DsoTriggerSTVFieldE.dtstvField2, LineNumber = 17 });
+                Assert.True(dso.GetTriggerAdvancedStandardTVMode(out VFTriggerAdvancedStandardTVSetup tv));
+                Assert.Equal(DsoTriggerSTVModedE.dtstv525Lines, tv.Mode);
+                dso.SetTriggerAdvancedStateMode(new VFTriggerAdvancedStateSetup { DontCare = true, ChannelPatternLogic = 2, ChannelThreshold = 2, PatternLogic = DsoPatternE.dplHIGH });
+                Assert.True(dso.GetTriggerAdvancedStateMode(out VFTriggerAdvancedStateSetup state, 2, 2));
+                Assert.True(state.DontCare);
+                dso.SetTriggerEdgeMode(new VFTriggerEdgeSetup { Source = DsoTriggerSourceE.dtsAUX, Slope = DsoTriggerSlopeE.Positive });
+                Assert.True(dso.GetTriggerEdgeMode(out VFTriggerEdgeSetup edge));
+                Assert.Equal(DsoTriggerSourceE.dtsAUX, edge.Source);
+                dso.SetTriggerGlitchMode(new VFTriggerGlitchSetup { Source = DsoTriggerSourceE.dtsAUX, Polarity = DsoTriggerSlopeE.dtlfNEG, Width = 4e-10 });
+                Assert.True(dso.GetTriggerGlitchMode(out VFTriggerGlitchSetup glitch));
+                Assert.Equal(DsoTriggerSourceE.dtsAUX, glitch.Source);
+            }
+        }
+
+        [Fact]
         public void DisplaySourceOnOlderFirmwareUsesTheSingleEqualizer()
         {
             using (StandIn standIn = new StandIn("old-firmware-answers.txt"))
