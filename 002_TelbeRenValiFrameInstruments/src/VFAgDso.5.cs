@@ -547,9 +547,7 @@ namespace TelbeRen.ValiFrame.Instruments
             }
             response = QueryString(":TRIGger:ADVanced:STATe:SLOPe?");
             if (response.Equals("")) return false;
-            // The state slope is compared with RIS, while the other slope readers in this region
-            // test POS or P.
-            if (response.StartsWith("RIS"))
+            if (response.StartsWith("POS"))
             {
                 stateSetup.Slope = DsoTriggerSlopeE.dtlfPOS;
             }

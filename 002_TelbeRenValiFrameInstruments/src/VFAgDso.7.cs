@@ -809,9 +809,9 @@ namespace TelbeRen.ValiFrame.Instruments
 				risingEdgesModified.Add((int)risingEdges[risingEdges.Count - 1]);
 
 				StringBuilder strPattern = new StringBuilder();
-				// The final two boundaries produce no bit, so the pattern is always two characters
+				// Only the bit after the final boundary is unframed, so the pattern is one character
 				// shorter than the boundary list.
-				for (int i = 0; i < risingEdgesModified.Count - 2; i++)
+				for (int i = 0; i < risingEdgesModified.Count - 1; i++)
 				{
 					// Each bit is read half a bit period after its boundary, near the middle of
 					// the bit.

@@ -175,6 +175,7 @@ namespace TelbeRen.ValiFrame.Tests
                 dso.SetTriggerAdvancedStateMode(new VFTriggerAdvancedStateSetup { DontCare = true, ChannelPatternLogic = 2, ChannelThreshold = 2, PatternLogic = DsoPatternE.dplHIGH });
                 Assert.True(dso.GetTriggerAdvancedStateMode(out VFTriggerAdvancedStateSetup state, 2, 2));
                 Assert.True(state.DontCare);
+                Assert.Equal(DsoTriggerSlopeE.Positive, state.Slope);
                 dso.SetTriggerEdgeMode(new VFTriggerEdgeSetup { Source = DsoTriggerSourceE.dtsAUX, Slope = DsoTriggerSlopeE.Positive });
                 Assert.True(dso.GetTriggerEdgeMode(out VFTriggerEdgeSetup edge));
                 Assert.Equal(DsoTriggerSourceE.dtsAUX, edge.Source);

@@ -147,7 +147,7 @@ namespace TelbeRen.ValiFrame.Tests
             using (StandIn standIn = new StandIn("sample-answers.txt"))
             {
                 VFAgDso dso = VFAgDsoJobTests.Connect(standIn);
-                Assert.Equal("1101011000111010", dso.GetDigitizedPattern(new VFScopeDigitizeSetup
+                Assert.Equal("11010110001110100", dso.GetDigitizedPattern(new VFScopeDigitizeSetup
                 {
                     TriggerSweep = DsoTriggerSweepE.dtsTRIG, TriggerSource = ScopeSourceE.Channel1, NrOfSamples = 80, SampleRate = 4e10,
                     Source = ScopeSourceE.Channel1, DataRate = 1e10
