@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -590,7 +591,7 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 return;
             }
-            SendCommand(":ACQuire:BANDwidth " + bandwidth.ToString());
+            SendCommand(":ACQuire:BANDwidth " + bandwidth.ToScpiString());
         }
 
         public double GetCurrentBandwidth()
@@ -622,7 +623,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // Uses the part after ':' of the min:max string as the maximum; offline this is
             // 110E+9, i.e. 110 GHz.
-            return Double.Parse(GetMinMaxBandwidth().Split(':')[1].Trim('\n'));
+            return Double.Parse(GetMinMaxBandwidth().Split(':')[1].Trim('\n'), CultureInfo.InvariantCulture);
         }
 
         string GetMinMaxBandwidth()
@@ -838,7 +839,7 @@ namespace TelbeRen.ValiFrame.Instruments
             noOfPoints = Math.Ceiling(noOfPoints);
             // Both values are sent in one command and then read back, because the scope may adjust
             // one value to fit the other.
-            SendCommand(":ACQ:POIN " + noOfPoints.ToString() + ";:ACQ:SRAT " + sampleRate.ToString());
+            SendCommand(":ACQ:POIN " + noOfPoints.ToScpiString() + ";:ACQ:SRAT " + sampleRate.ToScpiString());
             double nopActual = GetPoints();
             double srActual = GetSampleRate();
 
@@ -906,8 +907,8 @@ namespace TelbeRen.ValiFrame.Instruments
                 maxStr = Fix80kScientificFormatString(tmp[1]);
             }
 
-            minValue = double.Parse(minStr);
-            maxValue = double.Parse(maxStr);
+            minValue = double.Parse(minStr, CultureInfo.InvariantCulture);
+            maxValue = double.Parse(maxStr, CultureInfo.InvariantCulture);
         }
 
         private static string Fix80kScientificFormatString(string str)

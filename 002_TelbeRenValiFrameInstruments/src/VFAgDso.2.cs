@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -256,7 +257,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // The fractional degrees are truncated toward zero by the int cast. Field order in the
             // reply is time scale first, then user.
-            return (int)Double.Parse(QueryString(":CALibrate:TEMP?").Split(',')[0]);
+            return (int)Double.Parse(QueryString(":CALibrate:TEMP?").Split(',')[0], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -264,7 +265,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// </summary>
         public int GetUserCalibrationTempDifference()
         {
-            return (int)Double.Parse(QueryString(":CALibrate:TEMP?").Split(',')[1]);
+            return (int)Double.Parse(QueryString(":CALibrate:TEMP?").Split(',')[1], CultureInfo.InvariantCulture);
         }
 
         public bool IsResultValid(double resultValue)
@@ -416,9 +417,7 @@ namespace TelbeRen.ValiFrame.Instruments
                 throw new NotSupportedException("Function " + operation.ToString() + " can not be called with an numeric parameter.");
             }
 
-            // The value is formatted with the current culture, so a comma decimal separator would
-            // change the command text.
-            SendCommand(":" + function.ToString() + operation_str + " " + source.ToString() + "," + val.ToString());
+            SendCommand(":" + function.ToString() + operation_str + " " + source.ToString() + "," + val.ToScpiString());
         }
 
         /// <summary>
@@ -504,9 +503,8 @@ namespace TelbeRen.ValiFrame.Instruments
                 int length = img.Length;
 
                 // FileMode.Create overwrites an existing file at the path.
-                FileStream fr = File.Open(imageCompletePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-                fr.Write(img, 0, length);
-                fr.Close();
+                using (FileStream fr = File.Open(imageCompletePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+                    fr.Write(img, 0, length);
                 Log.Internal(string.Format("Screen image ({0} bytes) written to {1}", length, imageCompletePath));
             }
             catch (Exception )
@@ -524,7 +522,7 @@ namespace TelbeRen.ValiFrame.Instruments
             string cmd = ":CALibrate:OUTPut " + mode.ToString();
             // The DC voltage is sent only in DC mode and is ignored for every other mode.
             if (mode == AuxOutputModeE.DC)
-                cmd += ("," + dcVoltage.ToString());
+                cmd += ("," + dcVoltage.ToScpiString());
 
             SendCommand(cmd);
         }
@@ -572,8 +570,7 @@ namespace TelbeRen.ValiFrame.Instruments
         public double MeasureSkew(ScopeSourceE sourceA, ScopeSourceE sourceB, VFScopeMeasurementSetup measurementSetup, double integrationTimeInSeconds, double maxStdDev)
         {
             SetMeasurementParameter(measurementSetup);
-            // With sourceB set to NONE only one source is sent, but the fallback query below still
-            // appends sourceB's name.
+            // With sourceB set to NONE only one source is sent, here and in the fallback query.
             if (sourceB == ScopeSourceE.NONE)
                 SendCommand(":MEAS:DELT " + sourceA.ToString());
             else
@@ -583,12 +580,11 @@ namespace TelbeRen.ValiFrame.Instruments
             var result = GetResult("Time", sourceA, sourceB);
             value = result.Mean;
             // A mean above 1e+09 or a spread at or above maxStdDev triggers one direct :MEAS:DELT?
-            // query as a second attempt. The retry check still uses the StdDev from the first
-            // result, so a wide spread fails even if the direct query returns a plausible value.
+            // query as a second attempt. That reply has no spread, so only its value is checked.
             if (value > 1e+09 || result.StdDev >= maxStdDev)
             {
-                value = QueryDouble("Skew", ":MEAS:DELT? " + sourceA.ToString() + ", " + sourceB.ToString());
-                if (value > 1e+09 || result.StdDev >= maxStdDev)
+                value = QueryDouble("Skew", ":MEAS:DELT? " + sourceA.ToString() + (sourceB == ScopeSourceE.NONE ? "" : ", " + sourceB.ToString()));
+                if (value > 1e+09)
                 {
                     throw new ApplicationException("Skew measurement failed. No valid signals were found.");
                 }
@@ -693,7 +689,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public double MeasureFftMagnitude(DSOFunctionE functionSource, int peakNumber, double peakLevel)
         {
-            double measVal = QueryDouble("FFT Magnitude", string.Format(":MEASure:FFT:MAGNitude? {0},{1},{2}", functionSource.ToScpiString(), peakNumber, peakLevel));
+            double measVal = QueryDouble("FFT Magnitude", string.Format(":MEASure:FFT:MAGNitude? {0},{1},{2}", functionSource.ToScpiString(), peakNumber, peakLevel.ToScpiString()));
             if (measVal == Infinite)
             {
                 Log.Critical(String.Format("FFT Magnitude measurement failed. Please check if {0} is set to measure FFT.", functionSource));
@@ -704,7 +700,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public double MeasureFftFrequency(DSOFunctionE functionSource, int peakNumber, double peakLevel)
         {
-            double measVal = QueryDouble("FFT Frequency", string.Format(":MEASure:FFT:FREQuency? {0},{1},{2}", functionSource.ToScpiString(), peakNumber, peakLevel));
+            double measVal = QueryDouble("FFT Frequency", string.Format(":MEASure:FFT:FREQuency? {0},{1},{2}", functionSource.ToScpiString(), peakNumber, peakLevel.ToScpiString()));
             if (measVal == Infinite)
             {
                 Log.Critical(String.Format("FFT Frequency measurement failed. Please check if {0} is set to measure FFT.", functionSource));
@@ -805,11 +801,11 @@ namespace TelbeRen.ValiFrame.Instruments
             // frequency. Any other type sends both frequencies.
             if (type != VFTIETypeE.LPASS)
             {
-                SendCommand(":MEASure:TIEFilter:STARt " + startFreq.ToString());
+                SendCommand(":MEASure:TIEFilter:STARt " + startFreq.ToScpiString());
             }
             if (type != VFTIETypeE.HPASS)
             {
-                SendCommand(":MEASure:TIEFilter:STOP " + stopFreq.ToString());
+                SendCommand(":MEASure:TIEFilter:STOP " + stopFreq.ToScpiString());
             }
         }
 

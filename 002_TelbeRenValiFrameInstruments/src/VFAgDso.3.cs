@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -63,18 +64,18 @@ namespace TelbeRen.ValiFrame.Instruments
                                     SendCommand(":MEAS:THR:METH " + measurementSetup.Source.ToString() + ", PERC");
                                     command.Append(":MEAS:THR:PERC ");
                                     command.Append(measurementSetup.Source);
-                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage.ToScpiString());
                                 }
                                 else
                                 {
                                     SendCommand(":MEAS:THR:METH " + measurementSetup.Source.ToString() + ", ABS");
                                     command.Append(":MEAS:THR:ABS ");
                                     command.Append(measurementSetup.Source);
-                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage.ToScpiString());
                                 }
                             }
                             else
@@ -85,16 +86,16 @@ namespace TelbeRen.ValiFrame.Instruments
                                 if (measurementSetup.ThresholdRelative)
                                 {
                                     command.Append(", PERC");
-                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage.ToScpiString());
                                 }
                                 else
                                 {
                                     command.Append(", VOLT");
-                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage.ToScpiString());
                                 }
                                 command.Append(", " + measurementSetup.Source);
                             }
@@ -118,8 +119,8 @@ namespace TelbeRen.ValiFrame.Instruments
                                 command.Clear();
                                 command.Append(":MEAS:THR:HYST ");
                                 command.Append(measurementSetup.Source);
-                                command.Append(", " + measurementSetup.ThresholdHysteresisRange);
-                                command.Append(", " + measurementSetup.ThresholdHysteresisLevel);
+                                command.Append(", " + measurementSetup.ThresholdHysteresisRange.ToScpiString());
+                                command.Append(", " + measurementSetup.ThresholdHysteresisLevel.ToScpiString());
                             }
                             else
                             {
@@ -127,9 +128,9 @@ namespace TelbeRen.ValiFrame.Instruments
                                 // absolute levels around the centre; with level 0.2 and range 0.05
                                 // this gives 0.25, 0.2 and 0.15.
                                 command.Append(":MEAS:DEF THR,VOLT");
-                                command.Append("," + (measurementSetup.ThresholdHysteresisLevel + measurementSetup.ThresholdHysteresisRange));
-                                command.Append("," + measurementSetup.ThresholdHysteresisLevel);
-                                command.Append("," + (measurementSetup.ThresholdHysteresisLevel - measurementSetup.ThresholdHysteresisRange));
+                                command.Append("," + (measurementSetup.ThresholdHysteresisLevel + measurementSetup.ThresholdHysteresisRange).ToScpiString());
+                                command.Append("," + measurementSetup.ThresholdHysteresisLevel.ToScpiString());
+                                command.Append("," + (measurementSetup.ThresholdHysteresisLevel - measurementSetup.ThresholdHysteresisRange).ToScpiString());
                                 command.Append("," + measurementSetup.Source);
                             }
                             SendCommand(command.ToString());
@@ -154,18 +155,18 @@ namespace TelbeRen.ValiFrame.Instruments
                                     SendCommand(":MEAS:THR:METH " + measurementSetup.Source.ToString() + ", PERC");
                                     command.Append(":MEAS:THR:PERC ");
                                     command.Append(measurementSetup.Source);
-                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage.ToScpiString());
                                 }
                                 else
                                 {
                                     SendCommand(":MEAS:THR:METH " + measurementSetup.Source.ToString() + ", ABS");
                                     command.Append(":MEAS:THR:ABS ");
                                     command.Append(measurementSetup.Source);
-                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage.ToScpiString());
                                 }
                                 SendCommand(command.ToString());
                                 // The top/base method is set after the thresholds here, but before
@@ -174,10 +175,8 @@ namespace TelbeRen.ValiFrame.Instruments
                             }
                             else
                             {
-                                // On older scopes the delta command for this case ends with only
-                                // one MIDD.
                                 SendCommand(":MEAS:DEF DELT, " +
-                                    measurementSetup.GetSCPIforTransitions(measurementSetup.StartEdgeDirection) + ", " + measurementSetup.StartEdgeNumber + ", "
+                                    measurementSetup.GetSCPIforTransitions(measurementSetup.StartEdgeDirection) + ", " + measurementSetup.StartEdgeNumber + ", MIDD, "
                                     + measurementSetup.GetSCPIforTransitions(measurementSetup.StopEdgeDirection) + ", " + measurementSetup.StopEdgeNumber + ", MIDD");
 
                                 SendCommand(":MEAS:DEF EWIN, " +
@@ -187,16 +186,16 @@ namespace TelbeRen.ValiFrame.Instruments
                                 if (measurementSetup.ThresholdRelative)
                                 {
                                     command.Append(", PERC");
-                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperPercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddlePercentage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerPercentage.ToScpiString());
                                 }
                                 else
                                 {
                                     command.Append(", VOLT");
-                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage);
-                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage);
+                                    command.Append(", " + measurementSetup.ThresholdUpperVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdMiddleVoltage.ToScpiString());
+                                    command.Append(", " + measurementSetup.ThresholdLowerVoltage.ToScpiString());
                                 }
                                 command.Append(", " + measurementSetup.Source);
                                 SendCommand(command.ToString());
@@ -235,13 +234,13 @@ namespace TelbeRen.ValiFrame.Instruments
                     // MinMax and Absolute both send absolute top and base voltages taken from the
                     // upper and lower threshold voltages.
                     SendCommand(":MEAS:THR:TOPB:METH " + measurementSetup.Source.ToString() + ", ABS");
-                    SendCommand(":MEAS:THR:TOPB:ABS " + measurementSetup.Source.ToString() + ", " + measurementSetup.ThresholdUpperVoltage
-                        + ", " + measurementSetup.ThresholdLowerVoltage);
+                    SendCommand(":MEAS:THR:TOPB:ABS " + measurementSetup.Source.ToString() + ", " + measurementSetup.ThresholdUpperVoltage.ToScpiString()
+                        + ", " + measurementSetup.ThresholdLowerVoltage.ToScpiString());
                     break;
                 case ThresholdMethodE.Absolute:
                     SendCommand(":MEAS:THR:TOPB:METH " + measurementSetup.Source.ToString() + ", ABS");
-                    SendCommand(":MEAS:THR:TOPB:ABS " + measurementSetup.Source.ToString() + ", " + measurementSetup.ThresholdUpperVoltage +
-                        ", " + measurementSetup.ThresholdLowerVoltage);
+                    SendCommand(":MEAS:THR:TOPB:ABS " + measurementSetup.Source.ToString() + ", " + measurementSetup.ThresholdUpperVoltage.ToScpiString() +
+                        ", " + measurementSetup.ThresholdLowerVoltage.ToScpiString());
                     break;
                 default: break;
             }
@@ -271,8 +270,8 @@ namespace TelbeRen.ValiFrame.Instruments
                     break;
                 case ThresholdMethodE.Absolute:
                     // The absolute method has no keyword; it is sent as two voltages after TOPB.
-                    command.Append(", " + measurementSetup.ThresholdUpperVoltage);
-                    command.Append(", " + measurementSetup.ThresholdLowerVoltage); //ABSolute
+                    command.Append(", " + measurementSetup.ThresholdUpperVoltage.ToScpiString());
+                    command.Append(", " + measurementSetup.ThresholdLowerVoltage.ToScpiString()); //ABSolute
                     break;
                 // With an unknown method the command is still sent, as a bare ":MEAS:DEF TOPB".
                 default: break;
@@ -360,7 +359,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
             // Parsing goes through double so replies such as "1.2E+03" still give an integer; the
             // fraction is cut off, and unreadable text gives -1.
-            if (double.TryParse(stringToParse, out doubleTest))
+            if (double.TryParse(stringToParse, NumberStyles.Float, CultureInfo.InvariantCulture, out doubleTest))
                 returnValue = (int)doubleTest;
             else
                 returnValue = -1;
@@ -372,7 +371,7 @@ namespace TelbeRen.ValiFrame.Instruments
             double returnValue;
             // An unreadable field becomes NaN rather than throwing, so one bad field does not lose
             // the rest of the result.
-            if (!double.TryParse(stringToParse, out returnValue))
+            if (!double.TryParse(stringToParse, NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue))
                 returnValue = Double.NaN;
             return returnValue;
         }
@@ -568,12 +567,12 @@ namespace TelbeRen.ValiFrame.Instruments
                                 break;
                             case FixedModeE.Semi:
                                 command.Append(" FIXed, SEMI, ");
-                                command.Append(clockSetup.Frequency);
+                                command.Append(clockSetup.Frequency.ToScpiString());
                                 SendCommand(command.ToString());
                                 break;
                             case FixedModeE.Manual:
                                 command.Append(" FIXed, ");
-                                command.Append(clockSetup.Frequency);
+                                command.Append(clockSetup.Frequency.ToScpiString());
                                 SendCommand(command.ToString());
                                 break;
                             default:
@@ -621,13 +620,13 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 case DsoClockMethodJtfE.ExplicitFirstOrderPhaseLockedLoop:
                     SendCommand(clockMethodJtfCommand + " EXPFOPLL, " + clockSetup.Source + ", " +
-                        clockSetup.GetSCPIforTransitions(clockSetup.ClockEdges) + ", " + clockSetup.ClockMultiplier + ", " + clockSetup.Frequency + ", " + clockSetup.LoopBandwidth);
+                        clockSetup.GetSCPIforTransitions(clockSetup.ClockEdges) + ", " + clockSetup.ClockMultiplier + ", " + clockSetup.Frequency.ToScpiString() + ", " + clockSetup.LoopBandwidth.ToScpiString());
                     break;
                 case DsoClockMethodJtfE.ExplicitSecondOrderPhaseLockedLoop:
                     SendCommand(GetExplicitSecondOrderPhaseLockedLoopCommand(clockSetup, clockMethodJtfCommand));
                     break;
                 case DsoClockMethodJtfE.FirstOrderPhaseLockedLoop:
-                    SendCommand(clockMethodJtfCommand + " FOPLL, " + clockSetup.Frequency + ", " + clockSetup.LoopBandwidth);
+                    SendCommand(clockMethodJtfCommand + " FOPLL, " + clockSetup.Frequency.ToScpiString() + ", " + clockSetup.LoopBandwidth.ToScpiString());
                     break;
                 case DsoClockMethodJtfE.SecondOrderPhaseLockedLoop:
                     SendCommand(GetSecondOrderPhaseLockedLoopCommand(clockSetup, clockMethodJtfCommand));
@@ -656,13 +655,13 @@ namespace TelbeRen.ValiFrame.Instruments
             command.Append(clockSetup.Source + ", ");
             command.Append(clockSetup.GetSCPIforTransitions(clockSetup.ClockEdges) + ", ");
             command.Append(clockSetup.ClockMultiplier + ", ");
-            command.Append(clockSetup.Frequency + ", ");
-            command.Append(clockSetup.LoopBandwidth);
+            command.Append(clockSetup.Frequency.ToScpiString() + ", ");
+            command.Append(clockSetup.LoopBandwidth.ToScpiString());
             // Only the newer command set takes the peaking argument, so it is added only there.
             if (ScpiUsesNewClockMethodCommands())
             {
                 command.Append(", ");
-                command.Append(clockSetup.Peaking);
+                command.Append(clockSetup.Peaking.ToScpiString());
             }
 
             return command.ToString();
@@ -674,13 +673,13 @@ namespace TelbeRen.ValiFrame.Instruments
 
             command.Append(clockMethodJtfCommand);
             command.Append(" SOPLL, ");
-            command.Append(clockSetup.Frequency + ", ");
-            command.Append(clockSetup.LoopBandwidth);
+            command.Append(clockSetup.Frequency.ToScpiString() + ", ");
+            command.Append(clockSetup.LoopBandwidth.ToScpiString());
 
             if (ScpiUsesNewClockMethodCommands())
             {
                 command.Append(", ");
-                command.Append(clockSetup.Peaking);
+                command.Append(clockSetup.Peaking.ToScpiString());
             }
 
             return command.ToString();
@@ -689,8 +688,8 @@ namespace TelbeRen.ValiFrame.Instruments
         public void SetTieFilter(VFScopeTieFilterSetup setup)
         {
             // The band and the type are sent before the filter is switched on or off.
-            SendCommand(":MEASure:TIEFilter:STARt " + setup.StartFrequency);
-            SendCommand(":MEASure:TIEFilter:STOP " + setup.StopFrequency);
+            SendCommand(":MEASure:TIEFilter:STARt " + setup.StartFrequency.ToScpiString());
+            SendCommand(":MEASure:TIEFilter:STOP " + setup.StopFrequency.ToScpiString());
             SendCommand(":MEASure:TIEFilter:TYPE " + setup.FilterType);
 
             if (setup.State)
@@ -716,8 +715,8 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 SendCommand(":MEASure:JITTer:TRENd:VERTical MANual");
                 // Offset and range are sent after switching to manual scaling.
-                SendCommand(":MEASure:JITTer:TRENd:VERTical:OFFSet " + setup.Offset);
-                SendCommand(":MEASure:JITTer:TRENd:VERTical:RANGe " + setup.Range);
+                SendCommand(":MEASure:JITTer:TRENd:VERTical:OFFSet " + setup.Offset.ToScpiString());
+                SendCommand(":MEASure:JITTer:TRENd:VERTical:RANGe " + setup.Range.ToScpiString());
             }
             else
                 SendCommand(":MEASure:JITTer:TRENd:VERTical AUTO");
@@ -976,7 +975,7 @@ namespace TelbeRen.ValiFrame.Instruments
         private double ParseValue(string sVal)
         {
             double dVal;
-            if (!double.TryParse(sVal, out dVal))
+            if (!double.TryParse(sVal, NumberStyles.Float, CultureInfo.InvariantCulture, out dVal))
                 dVal = double.NaN;
 
             return dVal;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading;
 using TelbeRen.ValiFrame.Base;
@@ -124,7 +125,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // The reply is expected to look like "STATE,value", for example "ON,2E-13". Only the
             // second field is parsed. A reply with no comma throws IndexOutOfRangeException, and a
             // non-numeric field throws FormatException.
-            rmsRJ = double.Parse(tokens[1]);
+            rmsRJ = double.Parse(tokens[1], CultureInfo.InvariantCulture);
             return true;
         }
 
@@ -134,9 +135,8 @@ namespace TelbeRen.ValiFrame.Instruments
             switch (state)
             {
                 case EzRemoveScopeRjStateE.On:
-                    // The value is appended using the current culture's ToString. With the default
-                    // of 200e-15, this sends ":MEASure:RJDJ:SCOP:RJ ON,2E-13".
-                    SendCommand(":MEASure:RJDJ:SCOP:RJ ON," + rmsRJ);
+                    // With the default of 200e-15, this sends ":MEASure:RJDJ:SCOP:RJ ON,2E-13".
+                    SendCommand(":MEASure:RJDJ:SCOP:RJ ON," + rmsRJ.ToScpiString());
                     break;
                 case EzRemoveScopeRjStateE.Auto:
                     SendCommand(":MEASure:RJDJ:SCOP:RJ AUTO");
@@ -169,7 +169,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
             // As in GetRemoveScopeRandomJitter, only the second comma-separated field is returned.
             // A reply without a comma throws IndexOutOfRangeException.
-            return double.Parse(tokens[1]);
+            return double.Parse(tokens[1], CultureInfo.InvariantCulture);
         }
 
         [InstrumentOption("N5400A/N5401A EZJIT+")]
@@ -177,7 +177,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             if (switchOn)
             {
-                this.SendCommand(":MEASure:RJDJ:RJ ON," + rmsRJ);
+                this.SendCommand(":MEASure:RJDJ:RJ ON," + rmsRJ.ToScpiString());
             }
             else
             {
@@ -374,14 +374,20 @@ namespace TelbeRen.ValiFrame.Instruments
             double result = 0;
 
             // The loop polls every 250 ms until the mean stops equalling 9.99999E37, the value
-            // shown here for "no result yet". It has no timeout, so a source that never produces a
-            // result blocks forever. The match is an exact double compare, so a slightly different
+            // shown here for "no result yet", for at most 5 s; a source that never produces a
+            // result then throws. The match is an exact double compare, so a slightly different
             // placeholder would not stop the loop.
+            int polls = 0;
             do
             {
                 System.Threading.Thread.Sleep(250);
                 result = GetResult("V p-p", source, ScopeSourceE.HistAcquire).Mean;
-            } while (result == 9.99999E037);
+            } while (result == 9.99999E037 && ++polls < 20);
+            if (result == 9.99999E037)
+            {
+                Log.Critical("V p-p measurement failed. No valid signals were found.");
+                throw new System.ApplicationException("V p-p measurement failed. No valid signals were found.");
+            }
 
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
@@ -413,13 +419,19 @@ namespace TelbeRen.ValiFrame.Instruments
             double result = Infinite;
             string parameter = ":MEAS:VRMS? " + averageSetup.ToString() + "," + option.ToString() + "," + source.ToString();
 
-            // The loop polls until the query returns something other than Infinite, with no upper
-            // bound on waiting time.
+            // The loop polls until the query returns something other than Infinite, for at most
+            // 5 s; a source that never produces a result then throws.
+            int polls = 0;
             do
             {
                 System.Threading.Thread.Sleep(250);
                 result = this.QueryDouble("Voltage RMS", parameter);
-            } while (result == Infinite);
+            } while (result == Infinite && ++polls < 20);
+            if (result == Infinite)
+            {
+                Log.Critical("V rms measurement failed. No valid signals were found.");
+                throw new System.ApplicationException("V rms measurement failed. No valid signals were found.");
+            }
 
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
@@ -432,9 +444,7 @@ namespace TelbeRen.ValiFrame.Instruments
         public double MeasureVTime(ScopeSourceE source, VFScopeMeasurementSetup measurementSetup, double time, double integrationTimeInSeconds)
         {
             SetMeasurementParameter(measurementSetup);
-            // time is formatted with the current culture. A comma decimal separator would conflict
-            // with the comma that separates the arguments.
-            SendCommand(":MEAS:VTIM " + time.ToString() + "," + source.ToString());
+            SendCommand(":MEAS:VTIM " + time.ToScpiString() + "," + source.ToString());
 
             return GetVTime(source, time, integrationTimeInSeconds);
 
@@ -452,7 +462,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
-            return  this.QueryDouble("Voltage Time", ":MEAS:VTIM? " + time.ToString() + "," + source.ToString());
+            return  this.QueryDouble("Voltage Time", ":MEAS:VTIM? " + time.ToScpiString() + "," + source.ToString());
         }
 
 
@@ -660,8 +670,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
             // The low value goes to Y1 and the high value to Y2. The parameter order of this
             // method is reversed compared with the command order.
-            this.SendCommand(":HIST:WIND:Y1P " + lowValue);
-            this.SendCommand(":HIST:WIND:Y2P " + highValue);
+            this.SendCommand(":HIST:WIND:Y1P " + lowValue.ToScpiString());
+            this.SendCommand(":HIST:WIND:Y2P " + highValue.ToScpiString());
         }
 
         public double[] GetHistogramVerticalLimits()
@@ -683,8 +693,8 @@ namespace TelbeRen.ValiFrame.Instruments
             // setter. The first limit may already have been applied when the second fails.
             try
             {
-                SendCommand(":HIST:WIND:X1P " + startValue);
-                SendCommand(":HIST:WIND:X2P " + endValue);
+                SendCommand(":HIST:WIND:X1P " + startValue.ToScpiString());
+                SendCommand(":HIST:WIND:X2P " + endValue.ToScpiString());
             }
             catch (Exception ex)
             {
@@ -713,8 +723,8 @@ namespace TelbeRen.ValiFrame.Instruments
                 try
                 {
                     // Acquisition is stopped so the peak count is read from a frozen histogram. If
-                    // the query throws, the exception propagates and StartAcquiring is never
-                    // called, leaving acquisition stopped.
+                    // the query throws, acquisition is started again before the exception
+                    // propagates.
                     StopAcquiring();
                     // The double reply is truncated into an int. Values above int.MaxValue do not
                     // fit.
@@ -723,6 +733,7 @@ namespace TelbeRen.ValiFrame.Instruments
                 catch (Exception ex)
                 {
                     Log.Critical("Could not read number of histogram hits: not read");
+                    StartAcquiring();
                     // "throw (ex)" rethrows the same exception object but resets its stack trace
                     // to this point.
                     throw (ex);
@@ -925,7 +936,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// </summary>
         public void SetTimeBaseScale(double scale)
         {
-            SendCommand(":TIMEBASE:SCALE " + scale);
+            SendCommand(":TIMEBASE:SCALE " + scale.ToScpiString());
         }
 
         public double GetTimeBaseScale()
@@ -938,7 +949,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public void SetTimeBasePosition(double position)
         {
-            SendCommand(":TIMEBASE:POSITION " + position);
+            SendCommand(":TIMEBASE:POSITION " + position.ToScpiString());
         }
 
         public double GetTimeBasePosition()
@@ -954,7 +965,7 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            SendCommand(":TIMebase:RANGe " + scaleRange);
+            SendCommand(":TIMebase:RANGe " + scaleRange.ToScpiString());
         }
 
         public double GetTimeRange()
@@ -1062,7 +1073,7 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            SendCommand(":TIMebase:WINDow:POSition " + position);
+            SendCommand(":TIMebase:WINDow:POSition " + position.ToScpiString());
         }
 
         public double GetWindowPosition()
@@ -1078,7 +1089,7 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            SendCommand(":TIMebase:WINDow:RANGe " + range);
+            SendCommand(":TIMebase:WINDow:RANGe " + range.ToScpiString());
         }
 
         public double GetWindowRange()
@@ -1094,7 +1105,7 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            SendCommand(":TIMebase:WINDow:SCALe " + scale);
+            SendCommand(":TIMebase:WINDow:SCALe " + scale.ToScpiString());
         }
 
         public double GetWindowScale()
@@ -1112,7 +1123,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// </summary>
         public void SetTriggerMode(DsoTriggerModeE triggerMode)
         {
-            SendCommand(":TRIGger:MODE " + triggerMode.ToString());
+            SendCommand(":TRIGger:MODE " + triggerMode.ToScpiString());
         }
 
         public DsoTriggerModeE GetTriggerMode()
@@ -1133,7 +1144,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public void SetHoldOffTime(double holdOffTime)
         {
-            SendCommand(":TRIGger:HOLDoff " + holdOffTime);
+            SendCommand(":TRIGger:HOLDoff " + holdOffTime.ToScpiString());
         }
 
         public double GetHoldOffTime()
@@ -1143,7 +1154,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public void SetHighThresHoldVoltage(int channel, double value)
         {
-            SendCommand(":TRIGger:HTHReshold CHANnel" + channel.ToString() + "," + value);
+            SendCommand(":TRIGger:HTHReshold CHANnel" + channel.ToString() + "," + value.ToScpiString());
         }
 
         public double GetHighThresHoldVoltage(int channel)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using TelbeRen.ValiFrame;
 
@@ -16,10 +17,9 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="level"></param>
         public void SetTriggerLevel(ScopeSourceE source, double level)
         {
-            // level.ToString() follows the current culture, so on a system whose decimal separator
-            // is a comma, 0.5 is sent as "0,5". The comma also separates the source from the level
-            // in this command, so the level would be misread.
-            SendCommand(":TRIGger:LEVel " + source.ToString() + ", " + level.ToString());
+            // The level goes out with a decimal point whatever the culture: the comma separates
+            // the source from the level in this command.
+            SendCommand(":TRIGger:LEVel " + source.ToString() + ", " + level.ToScpiString());
         }
 
         /// <summary>
@@ -39,9 +39,8 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="value"></param>
         public void SetLowThresHoldVoltage(int channel, double value)
         {
-            // The channel and the value are joined by a comma with no space, so a comma decimal
-            // separator from the current culture would split the value into two arguments.
-            SendCommand(":TRIGger:LTHReshold CHANnel" + channel.ToString() + "," + value.ToString());
+            // The channel and the value are joined by a comma with no space.
+            SendCommand(":TRIGger:LTHReshold CHANnel" + channel.ToString() + "," + value.ToScpiString());
         }
 
         /// <summary>
@@ -60,7 +59,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="triggerSweep"></param>
         public void SetTriggerSweep(DsoTriggerSweepE triggerSweep)
         {
-            SendCommand(":TRIGger:SWEep " + triggerSweep.ToString());
+            SendCommand(":TRIGger:SWEep " + triggerSweep.ToScpiString());
         }
 
         /// <summary>
@@ -101,9 +100,9 @@ namespace TelbeRen.ValiFrame.Instruments
             // switch-then-configure order is used by every Set method below.
             SetTriggerMode(DsoTriggerModeE.dtmEDGE);
             // Source and slope go out as one message, joined by ";:" so that each part restarts at
-            // the command root. The enum names are sent as they are, so they must spell valid
-            // command arguments.
-            SendCommand(":TRIGger:EDGE:SOURce " + triggerSetup.Source.ToString() + ";:TRIGger:EDGE:SLOPe " + triggerSetup.Slope.ToString());
+            // the command root. The source's name is sent as it is; the slope goes out as its
+            // command keyword.
+            SendCommand(":TRIGger:EDGE:SOURce " + triggerSetup.Source.ToString() + ";:TRIGger:EDGE:SLOPe " + triggerSetup.Slope.ToScpiString());
         }
 
         /// <summary>
@@ -189,8 +188,8 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             SetTriggerMode(DsoTriggerModeE.dtmGLITch);
             SendCommand(":TRIGger:GLITch:SOURce " + glitchSetup.Source.ToString() 
-                + ";:TRIGger:GLITch:POLarity " + glitchSetup.Polarity.ToString()
-                + ";:TRIGger:GLITch:WIDTh " + glitchSetup.Width.ToString());
+                + ";:TRIGger:GLITch:POLarity " + glitchSetup.Polarity.ToScpiString()
+                + ";:TRIGger:GLITch:WIDTh " + glitchSetup.Width.ToScpiString());
         }
 
         /// <summary>
@@ -246,11 +245,11 @@ namespace TelbeRen.ValiFrame.Instruments
             // The advanced sub-mode is sent as its own message after the mode switch, before the
             // COMM settings that depend on it.
             SendCommand(":TRIGger:ADVanced:MODE COMM");
-            SendCommand(":TRIGger:ADVanced:COMM:BWIDth " + commSetup.BitWidth.ToString()
-                + ";:TRIGger:ADVanced:COMM:ENCode " + commSetup.Encoding.ToString()
-                + ";:TRIGger:ADVanced:COMM:LEVel CHANnel" + commSetup.ChannelNumber.ToString() + "," + commSetup.Level.ToString()
+            SendCommand(":TRIGger:ADVanced:COMM:BWIDth " + commSetup.BitWidth.ToScpiString()
+                + ";:TRIGger:ADVanced:COMM:ENCode " + commSetup.Encoding.ToScpiString()
+                + ";:TRIGger:ADVanced:COMM:LEVel CHANnel" + commSetup.ChannelNumber.ToString() + "," + commSetup.Level.ToScpiString()
                 + ";:TRIGger:ADVanced:COMM:PATTern " + commSetup.Pattern
-                + ";:TRIGger:ADVanced:COMM:POLarity " + commSetup.Polarity.ToString()
+                + ";:TRIGger:ADVanced:COMM:POLarity " + commSetup.Polarity.ToScpiString()
                 + ";:TRIGger:ADVanced:COMM:SOURce " + commSetup.Source.ToString());
         }
         /// <summary>
@@ -285,9 +284,8 @@ namespace TelbeRen.ValiFrame.Instruments
             }
 
             response = this.QueryString(":TRIGger:ADVanced:COMM:PATTern?");
-            // Drops the last character of the reply. An empty reply makes Length - 1 equal to -1,
-            // and Substring throws there, because this reply is not checked for empty as the
-            // others are.
+            if (response.Equals("")) return false;
+            // Drops the last character of the reply.
             commSetup.Pattern = response.Substring(0, response.Length - 1);
 
             response = this.QueryString(":TRIGger:ADVanced:COMM:POLarity?");
@@ -337,7 +335,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // condition takes: a time and GT mode for GT, a time for LT, and the GT then LT times
             // for a range. Any other condition gets no condition command at all, and the message
             // then begins with ";:".
-            string ConditionCmd = ":TRIGger:ADVanced:PATTern:CONDition " + patternSetup.PatternCondition.ToString();
+            string ConditionCmd = ":TRIGger:ADVanced:PATTern:CONDition " + patternSetup.PatternCondition.ToScpiString();
             switch (patternSetup.PatternCondition)
             {
                 case DsoTriggerPatternCondition.gtpcENTERs:
@@ -347,21 +345,21 @@ namespace TelbeRen.ValiFrame.Instruments
                     cmd.Append(ConditionCmd);
                     break;
                 case DsoTriggerPatternCondition.gtpcGT:
-                    cmd.Append(ConditionCmd + "," + patternSetup.Time.ToString() + "," + patternSetup.GtMode.ToString());
+                    cmd.Append(ConditionCmd + "," + patternSetup.Time.ToScpiString() + "," + patternSetup.GtMode.ToScpiString());
                     break;
                 case DsoTriggerPatternCondition.gtpcLT:
-                    cmd.Append(ConditionCmd + "," + patternSetup.Time.ToString());
+                    cmd.Append(ConditionCmd + "," + patternSetup.Time.ToScpiString());
                     break;
                 case DsoTriggerPatternCondition.gtpcRange:
-                    cmd.Append(ConditionCmd + "," + patternSetup.GtTime.ToString() + "," + patternSetup.LtTime.ToString());
+                    cmd.Append(ConditionCmd + "," + patternSetup.GtTime.ToScpiString() + "," + patternSetup.LtTime.ToScpiString());
                     break;
                 default:
                     break;
             }
             // The logic and threshold commands are added in every case and sent in the same
             // message as the condition.
-            cmd.Append(";:TRIGger:ADVanced:PATTern:LOGic CHANnel" + patternSetup.ChannelPatternLogic.ToString() + "," + patternSetup.PatternLogic.ToString());
-            cmd.Append(";:TRIGger:ADVanced:PATTern:THReshold:LEVel CHANnel" + patternSetup.ChannelThreshold.ToString() + "," + patternSetup.ThresholdLevel.ToString());
+            cmd.Append(";:TRIGger:ADVanced:PATTern:LOGic CHANnel" + patternSetup.ChannelPatternLogic.ToString() + "," + patternSetup.PatternLogic.ToScpiString());
+            cmd.Append(";:TRIGger:ADVanced:PATTern:THReshold:LEVel CHANnel" + patternSetup.ChannelThreshold.ToString() + "," + patternSetup.ThresholdLevel.ToScpiString());
             SendCommand(cmd.ToString());
         }
 
@@ -417,15 +415,12 @@ namespace TelbeRen.ValiFrame.Instruments
                 {
                     patternSetup.PatternCondition = DsoTriggerPatternCondition.gtpcGT;
                 }
-                // double.Parse uses the current culture, so a time sent with a period decimal
-                // point is read wrongly, or throws, where the culture's decimal separator is a
-                // comma.
-                patternSetup.Time = double.Parse(strList[1]);
+                patternSetup.Time = double.Parse(strList[1], CultureInfo.InvariantCulture);
             }
             else if (strList[0].StartsWith("G"))
             {
                 patternSetup.PatternCondition = DsoTriggerPatternCondition.gtpcGT;
-                patternSetup.Time = double.Parse(strList[1]);
+                patternSetup.Time = double.Parse(strList[1], CultureInfo.InvariantCulture);
                 if (strList[2].StartsWith("P"))
                 {
                     patternSetup.GtMode = DsoPatternGTModeE.gtmPATTernSTIMe;
@@ -438,8 +433,8 @@ namespace TelbeRen.ValiFrame.Instruments
             else
             {
                 patternSetup.PatternCondition = DsoTriggerPatternCondition.gtpcRange;
-                patternSetup.GtTime = double.Parse(strList[1]);
-                patternSetup.LtTime = double.Parse(strList[2]);
+                patternSetup.GtTime = double.Parse(strList[1], CultureInfo.InvariantCulture);
+                patternSetup.LtTime = double.Parse(strList[2], CultureInfo.InvariantCulture);
             }
             response = QueryString(":TRIGger:ADVanced:PATTern:LOGic? CHANnel" + patternSetup.ChannelPatternLogic.ToString());
             if (response.Equals("")) return false;
@@ -497,10 +492,10 @@ namespace TelbeRen.ValiFrame.Instruments
                 clockCmd = ":TRIGger:ADVanced:STATe:CLOCk " + stateSetup.ClockSource.ToString();
             }
             SendCommand(clockCmd 
-                + ";:TRIGger:ADVanced:STATe:LOGic CHANnel" + stateSetup.ChannelPatternLogic.ToString() + "," + stateSetup.PatternLogic.ToString()
-                + ";:TRIGger:ADVanced:STATe:LTYPe " + stateSetup.LogicType.ToString()
-                + ";:TRIGger:ADVanced:STATe:SLOPe " + stateSetup.Slope.ToString()
-                + ";:TRIGger:ADVanced:STATe:THReshold:LEVel CHANnel" + stateSetup.ChannelThreshold.ToString() + "," + stateSetup.ThresholdLevel.ToString());
+                + ";:TRIGger:ADVanced:STATe:LOGic CHANnel" + stateSetup.ChannelPatternLogic.ToString() + "," + stateSetup.PatternLogic.ToScpiString()
+                + ";:TRIGger:ADVanced:STATe:LTYPe " + stateSetup.LogicType.ToScpiString()
+                + ";:TRIGger:ADVanced:STATe:SLOPe " + stateSetup.Slope.ToScpiString()
+                + ";:TRIGger:ADVanced:STATe:THReshold:LEVel CHANnel" + stateSetup.ChannelThreshold.ToString() + "," + stateSetup.ThresholdLevel.ToScpiString());
         }
 
         /// <summary>
@@ -575,10 +570,10 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 SendCommand(":TRIGger:ADVanced:DELay:MODE TDLY");
                 SendCommand(":TRIGger:ADVanced:DELay:TDLY:ARM:SOURce " + delaySetup.ArmSource.ToString()
-                    + ";:TRIGger:ADVanced:DELay:TDLY:ARM:SLOPe " + delaySetup.ArmSlope.ToString()
-                    + ";:TRIGger:ADVanced:DELay:TDLY:DELay " + delaySetup.TimeDelay.ToString()
+                    + ";:TRIGger:ADVanced:DELay:TDLY:ARM:SLOPe " + delaySetup.ArmSlope.ToScpiString()
+                    + ";:TRIGger:ADVanced:DELay:TDLY:DELay " + delaySetup.TimeDelay.ToScpiString()
                     + ";:TRIGger:ADVanced:DELay:TDLY:TRIGger:SOURce " + delaySetup.TriggerSource.ToString()
-                    + ";:TRIGger:ADVanced:DELay:TDLY:TRIGger:SLOPe " + delaySetup.TriggerSlope.ToString());
+                    + ";:TRIGger:ADVanced:DELay:TDLY:TRIGger:SLOPe " + delaySetup.TriggerSlope.ToScpiString());
 
 
             }
@@ -586,12 +581,12 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 SendCommand(":TRIGger:ADVanced:DELay:MODE EDLY");
                 SendCommand(":TRIGger:ADVanced:DELay:EDLY:ARM:SOURce " + delaySetup.ArmSource.ToString()
-                    + ";:TRIGger:ADVanced:DELay:EDLY:ARM:SLOPe " + delaySetup.ArmSlope.ToString()
+                    + ";:TRIGger:ADVanced:DELay:EDLY:ARM:SLOPe " + delaySetup.ArmSlope.ToScpiString()
                     + ";:TRIGger:ADVanced:DELay:EDLY:EVENt:DELay " + delaySetup.EventNoOfEdges.ToString()
                     + ";:TRIGger:ADVanced:DELay:EDLY:EVENt:SOURce " + delaySetup.EventSource.ToString()
-                    + ";:TRIGger:ADVanced:DELay:EDLY:EVENt:SLOPe " + delaySetup.EventSlope.ToString()
+                    + ";:TRIGger:ADVanced:DELay:EDLY:EVENt:SLOPe " + delaySetup.EventSlope.ToScpiString()
                     + ";:TRIGger:ADVanced:DELay:EDLY:TRIGger:SOURce " + delaySetup.TriggerSource.ToString()
-                    + ";:TRIGger:ADVanced:DELay:EDLY:TRIGger:SLOPe " + delaySetup.TriggerSlope.ToString());
+                    + ";:TRIGger:ADVanced:DELay:EDLY:TRIGger:SLOPe " + delaySetup.TriggerSlope.ToScpiString());
             }
         }
 
@@ -753,7 +748,7 @@ namespace TelbeRen.ValiFrame.Instruments
             SendCommand(fieldCmd 
                 + ";:TRIGger:ADVanced:TV:STV:LINE " + stvSetup.LineNumber.ToString()
                 + ";:TRIGger:ADVanced:TV:STV:SOURce " + stvSetup.Source.ToString()
-                + ";:TRIGger:ADVanced:TV:STV:SPOLarity " + stvSetup.Polarity.ToString());
+                + ";:TRIGger:ADVanced:TV:STV:SPOLarity " + stvSetup.Polarity.ToScpiString());
 
         }
 
@@ -826,8 +821,8 @@ namespace TelbeRen.ValiFrame.Instruments
             SendCommand(":TRIGger:ADVanced:MODE TV");
             SendCommand(":TRIGger:ADVanced:TV:MODE UDTV");
             SendCommand(":TRIGger:ADVanced:TV:UDTV:ENUMber " + udtvSetup.NumberOfEvents.ToString()
-                + ";:TRIGger:ADVanced:TV:UDTV:PGTHan " + udtvSetup.MinPulseWidth.ToString()
-                + ";:TRIGger:ADVanced:TV:UDTV:POLarity " + udtvSetup.Polarity.ToString()
+                + ";:TRIGger:ADVanced:TV:UDTV:PGTHan " + udtvSetup.MinPulseWidth.ToScpiString()
+                + ";:TRIGger:ADVanced:TV:UDTV:POLarity " + udtvSetup.Polarity.ToScpiString()
                 + ";:TRIGger:ADVanced:TV:UDTV:SOURce " + udtvSetup.Source.ToString());
         }
 
@@ -875,14 +870,14 @@ namespace TelbeRen.ValiFrame.Instruments
             SetTriggerMode(DsoTriggerModeE.dtmADVanced);
             SendCommand(":TRIGger:ADVanced:MODE VIOLation");
             SendCommand(":TRIGger:ADVanced:VIOLation:MODE PWIDth");
-            SendCommand(":TRIGger:ADVanced:VIOLation:PWIDth:DIRection " + pwSetup.Direction.ToString()
-                + ";:TRIGger:ADVanced:VIOLation:PWIDth:POLarity " + pwSetup.Polarity.ToString()
+            SendCommand(":TRIGger:ADVanced:VIOLation:PWIDth:DIRection " + pwSetup.Direction.ToScpiString()
+                + ";:TRIGger:ADVanced:VIOLation:PWIDth:POLarity " + pwSetup.Polarity.ToScpiString()
                 + ";:TRIGger:ADVanced:VIOLation:PWIDth:SOURce " + pwSetup.Source.ToString()
-                + ";:TRIGger:ADVanced:VIOLation:PWIDth:WIDTh " + pwSetup.Width.ToString());
+                + ";:TRIGger:ADVanced:VIOLation:PWIDth:WIDTh " + pwSetup.Width.ToScpiString());
 
             // The trigger point is sent as a separate message after the violation settings. Its
             // command sits outside the ADVanced:VIOLation tree.
-            SendCommand(":TRIGger:PWIDth:TPOint " + pwSetup.TriggerPoint.ToString());
+            SendCommand(":TRIGger:PWIDth:TPOint " + pwSetup.TriggerPoint.ToScpiString());
         }
 
         /// <summary>

@@ -28,30 +28,30 @@ namespace TelbeRen.ValiFrame.Instruments {
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SETup:CSOurce:EDGE " + setupModeSetup.ClockEdge +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SETup:CSOurce:LEVel CHANnel" +
                                 setupModeSetup.ChannelClockSourceLevel +
-                                "," + setupModeSetup.ClockSourceLevel +
+                                "," + setupModeSetup.ClockSourceLevel.ToScpiString() +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SETup:DSOurce " + setupModeSetup.DataSource +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SETup:DSOurce:HTHReshold CHANnel" +
                                 setupModeSetup.ChannelHighThreshold + "," +
-                                setupModeSetup.HighThreshold +
+                                setupModeSetup.HighThreshold.ToScpiString() +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SETup:DSOurce:LTHReshold CHANnel" +
                                 setupModeSetup.ChannelLowThreshold + "," +
-                                setupModeSetup.LowThreshold +
-                                ";:TRIGger:ADVanced:VIOLation:SETup:SETup:TIME " + setupModeSetup.SetupTime);
+                                setupModeSetup.LowThreshold.ToScpiString() +
+                                ";:TRIGger:ADVanced:VIOLation:SETup:SETup:TIME " + setupModeSetup.SetupTime.ToScpiString());
                     break;
                 case DsoTriggerSetupViolationModeE.Hold:
                     SendCommand(":TRIGger:ADVanced:VIOLation:SETup:HOLD:CSOurce " + setupModeSetup.ClockSource +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:CSOurce:EDGE " + setupModeSetup.ClockEdge +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:CSOurce:LEVel CHANnel" +
                                 setupModeSetup.ChannelClockSourceLevel +
-                                "," + setupModeSetup.ClockSourceLevel +
+                                "," + setupModeSetup.ClockSourceLevel.ToScpiString() +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:DSOurce " + setupModeSetup.DataSource +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:DSOurce:HTHReshold CHANnel" +
                                 setupModeSetup.ChannelHighThreshold + "," +
-                                setupModeSetup.HighThreshold +
+                                setupModeSetup.HighThreshold.ToScpiString() +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:DSOurce:LTHReshold CHANnel" +
                                 setupModeSetup.ChannelLowThreshold + "," +
-                                setupModeSetup.LowThreshold +
-                                ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:TIME " + setupModeSetup.HoldTime);
+                                setupModeSetup.LowThreshold.ToScpiString() +
+                                ";:TRIGger:ADVanced:VIOLation:SETup:HOLD:TIME " + setupModeSetup.HoldTime.ToScpiString());
                     break;
                 case DsoTriggerSetupViolationModeE.SetupHold:
                     // Setup-and-hold needs both times, so unlike the single-time branches this one
@@ -60,16 +60,16 @@ namespace TelbeRen.ValiFrame.Instruments {
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:CSOurce:EDGE " + setupModeSetup.ClockEdge +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:CSOurce:LEVel CHANnel" +
                                 setupModeSetup.ChannelClockSourceLevel +
-                                "," + setupModeSetup.ClockSourceLevel +
+                                "," + setupModeSetup.ClockSourceLevel.ToScpiString() +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:DSOurce " + setupModeSetup.DataSource +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:DSOurce:HTHReshold CHANnel" +
                                 setupModeSetup.ChannelHighThreshold + "," +
-                                setupModeSetup.HighThreshold +
+                                setupModeSetup.HighThreshold.ToScpiString() +
                                 ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:DSOurce:LTHReshold CHANnel" +
                                 setupModeSetup.ChannelLowThreshold + "," +
-                                setupModeSetup.LowThreshold +
-                                ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:HoldTIMe " + setupModeSetup.HoldTime +
-                                ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:SetupTIMe " + setupModeSetup.SetupTime);
+                                setupModeSetup.LowThreshold.ToScpiString() +
+                                ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:HoldTIMe " + setupModeSetup.HoldTime.ToScpiString() +
+                                ";:TRIGger:ADVanced:VIOLation:SETup:SHOLd:SetupTIMe " + setupModeSetup.SetupTime.ToScpiString());
                     break;
             }
         }
@@ -253,18 +253,18 @@ namespace TelbeRen.ValiFrame.Instruments {
             var temp = "";
             if (transitionSetup.LessThan)
                 temp = ":TRIGger:ADVanced:VIOLation:TRANsition:LTHan " +
-                       transitionSetup.Time;
+                       transitionSetup.Time.ToScpiString();
             else
                 temp = ":TRIGger:ADVanced:VIOLation:TRANsition:GTHan " +
-                       transitionSetup.Time;
+                       transitionSetup.Time.ToScpiString();
             // Thresholds, time limit, source and type are sent as one semicolon-joined command,
             // with each part as a full ":"-rooted path.
             SendCommand(":TRIGger:ADVanced:VIOLation:TRANsition:SOURce:HTHReshold CHANnel" +
                         transitionSetup.ChannelHighThreshold + "," +
-                        transitionSetup.HighThreshold +
+                        transitionSetup.HighThreshold.ToScpiString() +
                         ";:TRIGger:ADVanced:VIOLation:TRANsition:SOURce:LTHReshold CHANnel" +
                         transitionSetup.ChannelLowThreshold + "," +
-                        transitionSetup.LowThreshold + ";" +
+                        transitionSetup.LowThreshold.ToScpiString() + ";" +
                         temp +
                         ";:TRIGger:ADVanced:VIOLation:TRANsition:SOURce " +
                         transitionSetup.Source +
@@ -305,9 +305,9 @@ namespace TelbeRen.ValiFrame.Instruments {
             var channel = trigger.GetTriggerSource();
             SendCommand(":TRIGger:SEQuence:TERM" + channel + " EDGE" + channel);
             SendCommand(":TRIGger:EDGE" + channel + ":SOURce CHANnel" + channel +
-                        ";:TRIGger:EDGE" + channel + ":SLOPe " + trigger.GetSlope());
+                        ";:TRIGger:EDGE" + channel + ":SLOPe " + trigger.GetSlope().ToScpiString());
             SendCommand(":TRIGger:LEVel CHANnel" + channel + ", " +
-                        trigger.GetTriggerLevel());
+                        trigger.GetTriggerLevel().ToScpiString());
         }
 
         /// <summary>
@@ -317,10 +317,10 @@ namespace TelbeRen.ValiFrame.Instruments {
             var channel = trigger.GetTriggerSource();
             SendCommand(":TRIGger:SEQuence:TERM" + channel + " GLITch" + channel);
             SendCommand(":TRIGger:GLITch" + channel + ":SOURce CHANnel" + channel);
-            SendCommand(":TRIGger:GLITch" + channel + ":POLarity " + trigger.GetGlitchPolarity());
-            SendCommand(":TRIGger:GLITch" + channel + ":WIDTh " + trigger.GetGlitchWidth());
+            SendCommand(":TRIGger:GLITch" + channel + ":POLarity " + trigger.GetGlitchPolarity().ToScpiString());
+            SendCommand(":TRIGger:GLITch" + channel + ":WIDTh " + trigger.GetGlitchWidth().ToScpiString());
             SendCommand(":TRIGger:LEVel CHANnel" + channel + ", " +
-                        trigger.GetTriggerLevel());
+                        trigger.GetTriggerLevel().ToScpiString());
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         /// Sets the x-axis position of marker A
         /// </summary>
         public void SetMarkerAx(double markerAx) {
-            SendCommand(":MARKer:X1Position " + markerAx);
+            SendCommand(":MARKer:X1Position " + markerAx.ToScpiString());
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMarkerBx(double markerBx) {
             if (!Connected)
                 return;
-            SendCommand(":MARKer:X2Position " + markerBx);
+            SendCommand(":MARKer:X2Position " + markerBx.ToScpiString());
         }
 
         /// <summary>
@@ -576,7 +576,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMarkerAy(double markerAy) {
             if (!Connected)
                 return;
-            SendCommand(":MARKer:Y1Position " + markerAy);
+            SendCommand(":MARKer:Y1Position " + markerAy.ToScpiString());
         }
 
         /// <summary>
@@ -596,7 +596,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMarkerBy(double markerBy) {
             if (!Connected)
                 return;
-            SendCommand(":MARKer:Y2Position " + markerBy);
+            SendCommand(":MARKer:Y2Position " + markerBy.ToScpiString());
         }
 
         /// <summary>
@@ -711,7 +711,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMaskTolerance(double deltaX, double deltaY) {
             if (!Connected)
                 return;
-            SendCommand(":MTES:AMAS:XDEL " + deltaX + ";:MTES:AMAS:YDEL " + deltaY);
+            SendCommand(":MTES:AMAS:XDEL " + deltaX.ToScpiString() + ";:MTES:AMAS:YDEL " + deltaY.ToScpiString());
         }
 
         /// <summary>
@@ -916,7 +916,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         /// Internal function to libary the future version of this function
         /// </summary>
         private void SetMaskEyeHorizontalPositionInternal(double position) {
-            SendCommand(":MTES:FOLD:TPOS " + position);
+            SendCommand(":MTES:FOLD:TPOS " + position.ToScpiString());
         }
 
         /// <summary>
@@ -931,11 +931,16 @@ namespace TelbeRen.ValiFrame.Instruments {
         }
 
         /// <summary>
-        /// Unlike the position setter, this always sends the fold scale command, whatever the
-        /// version or scope type.
+        /// Like the position setter: the fold scale on a 90k scope at version 5.10 or higher and
+        /// the time base otherwise.
         /// </summary>
         public void SetMaskEyeHorizontalScale(double scale) {
-            SetMaskEyeHorizontalScaleInternal(scale);
+            if (Version >= new Version(5, 10) && Is90kScope) {
+                SetMaskEyeHorizontalScaleInternal(scale);
+            }
+            else {
+                SetTimeBaseScale(scale);
+            }
         }
 
         /// <summary>
@@ -943,7 +948,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         /// </summary>
         /// <param name="scale"></param>
         private void SetMaskEyeHorizontalScaleInternal(double scale) {
-            SendCommand(":MTES:FOLD:TSC " + scale);
+            SendCommand(":MTES:FOLD:TSC " + scale.ToScpiString());
         }
 
         /// <summary>
@@ -962,7 +967,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMaskMaxAmplitude(double maxAmplitude) {
             if (!Connected)
                 return;
-            SendCommand(":MTES:HAMP " + maxAmplitude);
+            SendCommand(":MTES:HAMP " + maxAmplitude.ToScpiString());
         }
 
         /// <summary>
@@ -980,7 +985,7 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMaskMinAmplitude(double minAmplitude) {
             if (!Connected)
                 return;
-            SendCommand(":MTES:LAMP " + minAmplitude);
+            SendCommand(":MTES:LAMP " + minAmplitude.ToScpiString());
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Linq;
 using System.Text;
@@ -39,9 +40,9 @@ namespace TelbeRen.ValiFrame.Instruments
 			if (runMode == MaskRunModeE.Forever)
 				SendCommand(":MTES:RUM  FOR");
 			else if (runMode == MaskRunModeE.Time)
-				SendCommand(":MTES:RUM  TIME, " + units.ToString());
+				SendCommand(":MTES:RUM  TIME, " + units.ToScpiString());
 			else
-				SendCommand(":MTES:RUM  WAV, " + units.ToString());
+				SendCommand(":MTES:RUM  WAV, " + units.ToScpiString());
 		}
 
 		/// <summary>
@@ -70,12 +71,12 @@ namespace TelbeRen.ValiFrame.Instruments
 			{
 				runMode = MaskRunModeE.Time;
 				// Time and waveform modes need a second field in the reply, or parsing fails.
-				units = Double.Parse(result[1]);
+				units = Double.Parse(result[1], CultureInfo.InvariantCulture);
 			}
 			else
 			{
 				runMode = MaskRunModeE.Waveforms;
-				units = Double.Parse(result[1]);
+				units = Double.Parse(result[1], CultureInfo.InvariantCulture);
 			}
 			return true;
 		}
@@ -157,7 +158,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return;
-			SendCommand(":MTES:SCAL:X1 " + scaleX1.ToString());
+			SendCommand(":MTES:SCAL:X1 " + scaleX1.ToScpiString());
 		}
 
 		/// <summary>
@@ -179,7 +180,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return;
-			SendCommand(":MTES:SCAL:XDEL " + scaleXDelta.ToString());
+			SendCommand(":MTES:SCAL:XDEL " + scaleXDelta.ToScpiString());
 		}
 
 		/// <summary>
@@ -204,7 +205,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return;
-			SendCommand(":MTES:SCAL:Y1 " + scaleY1.ToString());
+			SendCommand(":MTES:SCAL:Y1 " + scaleY1.ToScpiString());
 		}
 
 		/// <summary>
@@ -229,7 +230,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return;
-			SendCommand(":MTES:SCAL:Y2 " + scaleY2.ToString());
+			SendCommand(":MTES:SCAL:Y2 " + scaleY2.ToScpiString());
 		}
 
 		/// <summary>
@@ -541,7 +542,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return;
-			SendCommand(":MTESt:AMASk:XDELta " + xDelta.ToString());
+			SendCommand(":MTESt:AMASk:XDELta " + xDelta.ToScpiString());
 		}
 
 		/// <summary>
@@ -565,7 +566,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			if (!Connected)
 				return;
-			SendCommand(":MTESt:AMASk:YDELta " + yDelta.ToString());
+			SendCommand(":MTESt:AMASk:YDELta " + yDelta.ToScpiString());
 		}
 
 		/// <summary>
@@ -1123,8 +1124,8 @@ namespace TelbeRen.ValiFrame.Instruments
 			}
 			// The reply holds the low and high cutoff separated by a comma, in that order.
 			var strValue = QueryString(":WAVeform:BANDpass?").Split(',');
-			lowCutOff = double.Parse(strValue[0]);
-			highCutOff = double.Parse(strValue[1]);
+			lowCutOff = double.Parse(strValue[0], CultureInfo.InvariantCulture);
+			highCutOff = double.Parse(strValue[1], CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -1333,10 +1334,10 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             if (Version < MiniumVersionForMultiLaneEqualization)
             {
-                SendCommand(":SPR:CTL:VERT:OFFS " + offset);
+                SendCommand(":SPR:CTL:VERT:OFFS " + offset.ToScpiString());
                 return;
             }
-            string command = GetLaneIdentifier(eqSource) + ":VERTical:OFFSet " + offset;
+            string command = GetLaneIdentifier(eqSource) + ":VERTical:OFFSet " + offset.ToScpiString();
             SendCommand(command);
         }
 
@@ -1347,10 +1348,10 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             if (Version < MiniumVersionForMultiLaneEqualization)
             {
-                SendCommand(":SPR:CTL:VERT:RANG " + range);
+                SendCommand(":SPR:CTL:VERT:RANG " + range.ToScpiString());
                 return;
             }
-            string command = GetLaneIdentifier(eqSource) + ":VERTical:RANGe " + range;
+            string command = GetLaneIdentifier(eqSource) + ":VERTical:RANGe " + range.ToScpiString();
             SendCommand(command);
         }
 
@@ -1402,10 +1403,10 @@ namespace TelbeRen.ValiFrame.Instruments
             // lane argument is not used.
             if (Version < MiniumVersionForMultiLaneEqualization)
             {
-                SendCommand(":SPR:CTL:P1 " + pole1);
+                SendCommand(":SPR:CTL:P1 " + pole1.ToScpiString());
                 return;
             }
-            string command = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:P1 " + pole1;
+            string command = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:P1 " + pole1.ToScpiString();
             SendCommand(command);
         }
 
@@ -1416,10 +1417,10 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             if (Version < MiniumVersionForMultiLaneEqualization)
             {
-                SendCommand(":SPR:CTL:P2 " + pole2);
+                SendCommand(":SPR:CTL:P2 " + pole2.ToScpiString());
                 return;
             }
-            string command = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:P2 " + pole2;
+            string command = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:P2 " + pole2.ToScpiString();
             SendCommand(command);
         }
 

@@ -91,12 +91,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPR:CTL:P3 " + pole3.ToString());
+        SendCommand(":SPR:CTL:P3 " + pole3.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:P3 ";
-        SendCommand(cmdHeader + pole3.ToString());
+        SendCommand(cmdHeader + pole3.ToScpiString());
       }
     }
 
@@ -104,12 +104,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPR:CTL:DCG " + dcGain.ToString());
+        SendCommand(":SPR:CTL:DCG " + dcGain.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:DCG ";
-        SendCommand(cmdHeader + dcGain.ToString());
+        SendCommand(cmdHeader + dcGain.ToScpiString());
       }
     }
 
@@ -117,12 +117,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPR:CTL:ACG " + acGain.ToString());
+        SendCommand(":SPR:CTL:ACG " + acGain.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:ACG ";
-        SendCommand(cmdHeader + acGain.ToString());
+        SendCommand(cmdHeader + acGain.ToScpiString());
       }
     }
 
@@ -130,12 +130,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPR:CTL:RAT " + dataRate.ToString());
+        SendCommand(":SPR:CTL:RAT " + dataRate.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:RATE ";
-        SendCommand(cmdHeader + dataRate.ToString());
+        SendCommand(cmdHeader + dataRate.ToScpiString());
       }
     }
 
@@ -164,12 +164,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPR:CTL:ZER " + zero.ToString());
+        SendCommand(":SPR:CTL:ZER " + zero.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource) + ":EQUalizer:CTLE:Z1 ";
-        SendCommand(cmdHeader + zero.ToString());
+        SendCommand(cmdHeader + zero.ToScpiString());
       }
     }
 
@@ -328,12 +328,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP " + tap.ToString() + "," + value.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP " + tap.ToString() + "," + value.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP " + tap.ToString() + "," + value.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP " + tap.ToString() + "," + value.ToScpiString());
       }
     }
 
@@ -354,12 +354,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:WIDTh " + eyeWidth.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:WIDTh " + eyeWidth.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:WIDTh " + eyeWidth.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:WIDTh " + eyeWidth.ToScpiString());
       }
     }
 
@@ -367,12 +367,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:MAX " + maxTapValue.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:MAX " + maxTapValue.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:MAXV " + maxTapValue.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:MAXV " + maxTapValue.ToScpiString());
       }
     }
 
@@ -380,12 +380,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:MIN " + minTapValue.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:MIN " + minTapValue.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:MINV " + minTapValue.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:MINV " + minTapValue.ToScpiString());
       }
     }
 
@@ -393,12 +393,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:NORMalize " + setting.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:NORMalize " + setting.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:NORMalize " + setting.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:NORMalize " + setting.ToScpiString());
       }
     }
 
@@ -406,12 +406,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:DELay " + delay.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:DELay " + delay.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:DELay " + delay.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:DELay " + delay.ToScpiString());
       }
     }
 
@@ -445,12 +445,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:GAIN " + gain.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:GAIN " + gain.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:GAIN " + gain.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:GAIN " + gain.ToScpiString());
       }
     }
 
@@ -458,12 +458,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:UTARget " + uTarget.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:UTARget " + uTarget.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:UTARget " + uTarget.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:UTARget " + uTarget.ToScpiString());
       }
     }
 
@@ -484,12 +484,12 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (Version < MiniumVersionForMultiLaneEqualization)
       {
-        SendCommand(":SPRocessing:DFEQualizer:TAP:LTARget " + lTarget.ToString());
+        SendCommand(":SPRocessing:DFEQualizer:TAP:LTARget " + lTarget.ToScpiString());
       }
       else
       {
         var cmdHeader = GetLaneIdentifier(eqSource);
-        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:LTARget " + lTarget.ToString());
+        SendCommand(cmdHeader + ":EQUalizer:DFE:TAP:LTARget " + lTarget.ToScpiString());
       }
     }
 
@@ -896,7 +896,7 @@ namespace TelbeRen.ValiFrame.Instruments
             double voltd = 0.25;
             if (voltsPerDiv >= 0.025) voltd = 0.1;
             double offsetd = 0.25;
-            if (offset >= 0.025) offsetd = 0.1;
+            if (Math.Abs(offset) >= 0.025) offsetd = 0.1;
             if (Math.Abs((newScale - voltsPerDiv) / voltsPerDiv) > voltd)
             {
               ok = false;

@@ -95,7 +95,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="offset">Offset for vertical axis.</param>
         public void SetOffset(double offset)
         {
-            SendCommand(m_Chan + ":OFFS " + offset.ToString());
+            SendCommand(m_Chan + ":OFFS " + offset.ToScpiString());
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="skew">Skew</param>
         public void SetSkew(double skew)
         {
-            SendCommand(m_Chan + ":PROB:SKEW " + skew.ToString());
+            SendCommand(m_Chan + ":PROB:SKEW " + skew.ToScpiString());
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="range">Full scale value of the vertical axis.</param>
         public void SetRange(double range)
         {
-            SendCommand(m_Chan + ":RANG " + range.ToString());
+            SendCommand(m_Chan + ":RANG " + range.ToScpiString());
         }
 
         /// <summary>
@@ -153,11 +153,11 @@ namespace TelbeRen.ValiFrame.Instruments
             // prefix test relies on the constructor having built m_Chan from the isFunction flag.
             if (m_Chan.StartsWith(":FUNC"))
             {
-                SendCommand(m_Chan + ":RANG " + (scale * 8.0).ToString());
+                SendCommand(m_Chan + ":RANG " + (scale * 8.0).ToScpiString());
             }
             else
             {
-                SendCommand(m_Chan + ":SCAL " + scale.ToString());
+                SendCommand(m_Chan + ":SCAL " + scale.ToScpiString());
             }
         }
 
@@ -201,7 +201,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="offset">Display offset for the vertical axis.</param>
         public void SetDisplayOffset(double offset)
         {
-            SendCommand(m_Chan + ":DISP:OFFS " + offset.ToString());
+            SendCommand(m_Chan + ":DISP:OFFS " + offset.ToScpiString());
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="range">Display full scale value of the vertical axis.</param>
         public void SetDisplayRange(double range)
         {
-            SendCommand(m_Chan + ":DISP:RANG " + range.ToString());
+            SendCommand(m_Chan + ":DISP:RANG " + range.ToScpiString());
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="scale">Display scale divider value of the vertical axis.</param>
         public void SetDisplayScale(double scale)
         {
-            SendCommand(m_Chan + ":DISP:SCAL " + scale.ToString());
+            SendCommand(m_Chan + ":DISP:SCAL " + scale.ToScpiString());
         }
 
         /// <summary>
@@ -416,15 +416,15 @@ namespace TelbeRen.ValiFrame.Instruments
             // figure.
             if (gainRatio)
             {
-                SendCommand(m_Chan + ":PROB:EXT:GAIN " + gain.ToString() + ", RATIO");
+                SendCommand(m_Chan + ":PROB:EXT:GAIN " + gain.ToScpiString() + ", RATIO");
             }
             else
             {
-                SendCommand(m_Chan + ":PROB:EXT:GAIN " + gain.ToString() + ", DEC");
+                SendCommand(m_Chan + ":PROB:EXT:GAIN " + gain.ToScpiString() + ", DEC");
             }
             // External scaling is switched on only after the gain, offset and unit have been sent,
             // so the probe scaling is enabled with all of its values already in place.
-            SendCommand(m_Chan + ":PROB:EXT:OFFS " + offset.ToString());
+            SendCommand(m_Chan + ":PROB:EXT:OFFS " + offset.ToScpiString());
             SendCommand(m_Chan + ":PROB:EXT:UNIT " + unit);
             SendCommand(m_Chan + ":PROB:EXT ON");
         }
@@ -508,7 +508,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // parameter is ignored.
             if (terminationType == VFDsoProbeHeadTerminationE.INTernal)
             {
-                SendCommand(m_Chan + ":PROBe:HEAD:VTERm " + terminationType.ToString() + "," + voltageForInternalTermination.ToString());
+                SendCommand(m_Chan + ":PROBe:HEAD:VTERm " + terminationType.ToString() + "," + voltageForInternalTermination.ToScpiString());
             }
             else
             {
@@ -684,9 +684,7 @@ namespace TelbeRen.ValiFrame.Instruments
         [InstrumentOption("N5465A InfiniiSim")]
         public void InfSimSetBandwidthLimit(double bandwidth)
         {
-            // The bandwidth is formatted with the current culture here, as are the other numeric
-            // values in this class.
-            SendCommand(":CHAN" + Channel + ":ISIM:BANDwidth " + bandwidth);
+            SendCommand(":CHAN" + Channel + ":ISIM:BANDwidth " + bandwidth.ToScpiString());
         }
         /// <summary>
         /// This command turns ON or OFF the bandwidth limit of
@@ -741,7 +739,7 @@ namespace TelbeRen.ValiFrame.Instruments
         [InstrumentOption("N5465A InfiniiSim")]
         public void InfSimSetMaxTimeSpan(double maxtime)
         {
-            SendCommand(":CHAN" + Channel + ":ISIM:SPAN " + maxtime);
+            SendCommand(":CHAN" + Channel + ":ISIM:SPAN " + maxtime.ToScpiString());
         }
         /// <summary>
         /// This command selects the 
@@ -798,9 +796,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="resolution">Resolution of the FFT in Hertz.</param>
         public void SetFftResolution(double resolution)
         {
-            // double.ToString() uses the current culture, so on a system with a comma decimal
-            // separator the command text contains a comma.
-            string cmd = m_Chan + ":FFT:RES " + resolution.ToString();
+            string cmd = m_Chan + ":FFT:RES " + resolution.ToScpiString();
             SendCommand(cmd);
         }
 
@@ -820,7 +816,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="frequency">Center frequency in Hertz.</param>
         public void SetFftCenterFrequency(double frequency)
         {
-            string cmd = m_Chan + ":FFT:FREQ " + frequency.ToString();
+            string cmd = m_Chan + ":FFT:FREQ " + frequency.ToScpiString();
             SendCommand(cmd);
         }
 
@@ -830,7 +826,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <param name="span">Span in Hertz.</param>
         public void SetFftSpan(double span)
         {
-            string cmd = m_Chan + ":FFT:SPAN " + span.ToString();
+            string cmd = m_Chan + ":FFT:SPAN " + span.ToScpiString();
             SendCommand(cmd);
         }
         #endregion

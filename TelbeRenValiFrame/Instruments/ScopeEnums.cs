@@ -361,6 +361,7 @@ namespace TelbeRen.ValiFrame.Instruments
         Pattern,
         Violation,
         Sequence,
+        [EnumMember(Value = "ADVanced")]
         dtmADVanced,
         dtmEDGE = Edge,
         dtmGLITch = Glitch
@@ -374,8 +375,11 @@ namespace TelbeRen.ValiFrame.Instruments
 
     public enum DsoTriggerSweepE
     {
+        [EnumMember(Value = "AUTO")]
         dtsAUTO,
+        [EnumMember(Value = "TRIG")]
         dtsTRIG,
+        [EnumMember(Value = "SING")]
         dtsSING,
         RollMode
     }
@@ -401,42 +405,59 @@ namespace TelbeRen.ValiFrame.Instruments
     {
         Positive,
         dtlfPOS = Positive,
+        [EnumMember(Value = "NEGative")]
         dtlfNEG
     }
 
     public enum DsoTriggerCommWaveFormEncodingE
     {
+        [EnumMember(Value = "NRZ")]
         dtcweENRZ,
+        [EnumMember(Value = "RZ")]
         dtcweERZ
     }
 
     public enum DsoTriggerPatternCondition
     {
+        [EnumMember(Value = "ENTered")]
         gtpcENTERs,
+        [EnumMember(Value = "EXITed")]
         gtpcEXIT,
+        [EnumMember(Value = "GT")]
         gtpcGT,
+        [EnumMember(Value = "LT")]
         gtpcLT,
+        [EnumMember(Value = "RANGe")]
         gtpcRange
     }
 
     public enum DsoPatternE
     {
+        [EnumMember(Value = "HIGH")]
         dplHIGH,
+        [EnumMember(Value = "LOW")]
         dplLOW,
+        [EnumMember(Value = "DONTcare")]
         dplDC,
+        [EnumMember(Value = "RISing")]
         dplRISing,
+        [EnumMember(Value = "FALLing")]
         dplFALLng
     }
 
     public enum DsoPatternGTModeE
     {
+        [EnumMember(Value = "PATTernSTIMe")]
         gtmPATTernSTIMe,
+        [EnumMember(Value = "TRUE")]
         gtmTRUE
     }
 
     public enum DsoTriggerStateLTypeE
     {
+        [EnumMember(Value = "AND")]
         dtslAND,
+        [EnumMember(Value = "OR")]
         dtslOR
     }
 
@@ -454,13 +475,17 @@ namespace TelbeRen.ValiFrame.Instruments
 
     public enum DsoTriggerPWViolationDirE
     {
+        [EnumMember(Value = "LTHan")]
         dtpwlt,
+        [EnumMember(Value = "GTHan")]
         dtpwgt
     }
 
     public enum DsoTriggerPointE
     {
+        [EnumMember(Value = "CENTer")]
         t_center,
+        [EnumMember(Value = "END")]
         t_pattern_end_point
     }
 

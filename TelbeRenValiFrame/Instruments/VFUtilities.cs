@@ -103,6 +103,14 @@ namespace TelbeRen.ValiFrame.Instruments
         }
 
         /// <summary>
+        /// With a decimal point, whatever the current culture.
+        /// </summary>
+        public static string ToScpiString(this double value)
+        {
+            return value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// A SCPI string: the text in double quotes, with each quote inside doubled.
         /// </summary>
         public static string ToScpiString(this string value)

@@ -175,14 +175,12 @@ namespace ScopeStandIn
 
         /// <summary>
         /// One command or query of a message, in a normal form: each mnemonic in its short form
-        /// (CHANnel1 and CHAN1 give CHAN1), keyword arguments upper case with the driver's enum
-        /// prefixes dropped (dtsCHAN1 and Channel1 give CHAN1).
+        /// (CHANnel1 and CHAN1 give CHAN1), keyword arguments upper case (Channel1 gives CHAN1).
         /// </summary>
         private class ParsedPart
         {
             private static readonly Regex s_Keyword = new Regex("^[A-Za-z_][A-Za-z0-9_]*$");
             private static readonly Regex s_Suffix = new Regex("^(.*?)([0-9]*)$");
-            private static readonly Regex s_EnumPrefix = new Regex("^(dtcweE|dtstv|dtlf|dtsl|dtpw|dtm|dts|gtpc|gtm|dpl)");
 
             public string Header;
             public bool IsQuery;
@@ -211,7 +209,7 @@ namespace ScopeStandIn
             {
                 if (!s_Keyword.IsMatch(argument))
                     return argument;
-                string keyword = s_EnumPrefix.Replace(argument, "").ToUpperInvariant();
+                string keyword = argument.ToUpperInvariant();
                 if (keyword == "POSITIVE" || keyword == "NEGATIVE")
                     return keyword.Substring(0, 3);
                 Match m = s_Suffix.Match(keyword);

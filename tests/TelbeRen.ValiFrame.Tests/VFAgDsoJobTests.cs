@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Instruments;
 using Xunit;
@@ -128,6 +129,7 @@ namespace TelbeRen.ValiFrame.Tests
                 Assert.True(dso.GetTriggerEdgeMode(out VFTriggerEdgeSetup edge));
                 Assert.Equal(DsoTriggerSourceE.dtsCHAN3, edge.Source);
                 Assert.Equal(DsoTriggerSlopeE.dtlfNEG, edge.Slope);
+                Assert.Contains(":TRIGger:EDGE:SOURce Channel3;:TRIGger:EDGE:SLOPe NEGative", standIn.Received);
                 Assert.Equal(DsoTriggerModeE.Edge, dso.GetTriggerMode());
 
                 dso.SetTriggerSweep(DsoTriggerSweepE.dtsSING);
@@ -154,6 +156,7 @@ namespace TelbeRen.ValiFrame.Tests
                 Assert.Equal(DsoPatternGTModeE.gtmTRUE, pattern.GtMode);
                 Assert.Equal(1e-8, pattern.Time);
                 Assert.Equal(DsoPatternE.dplHIGH, pattern.PatternLogic);
+                Assert.Contains(":TRIGger:MODE ADVanced", standIn.Received);
 
                 dso.SetTriggerSequenceABMode(
                     new VFTriggerEdgeSetupClass { Source = DsoTriggerSourceE.Channel1, Slope = DsoTriggerSlopeE.Positive, Level = 0.1 },
@@ -214,6 +217,12 @@ namespace TelbeRen.ValiFrame.Tests
                 Assert.Equal(1.5e-11, dso.MeasureSkew(ScopeSourceE.Channel1, ScopeSourceE.Channel2, null, 0, 1e-12));
                 Assert.Equal(5e9, dso.MeasureFrequency(ScopeSourceE.Channel1, null, EdgeDirectionE.Rising, 0));
             }
+            using (StandIn standIn = new StandIn("legacy-answers.txt"))
+            {
+                VFAgDso dso = Connect(standIn);
+                dso.SetMeasurementParameter(new VFScopeMeasurementSetup("period", new[] { DsoMeasParTypeE.DataDevicePeriodWithin }) { StartEdgeNumber = 1, StopEdgeNumber = 2 });
+                Assert.Contains(":MEAS:DEF DELT, RISing, 1, MIDD, RISing, 2, MIDD", standIn.Received);
+            }
         }
 
         [Fact]
@@ -224,6 +233,9 @@ namespace TelbeRen.ValiFrame.Tests
                 VFAgDso dso = Connect(standIn);
                 Assert.Equal(0.42, dso.MeasureVPP(ScopeSourceE.Channel1, null, 0));
                 Assert.Equal(0.14, dso.MeasureVRMS(ScopeSourceE.Channel1, null, AvergaeMeasE.DISPlay, VRMSOptionE.AC, 0));
+                // A source that never has a result ends the polling with an error, not a hang.
+                Assert.Throws<AggregateException>(() => Task.Run(() => dso.MeasureVPP(ScopeSourceE.Channel2, null, 0)).Wait(TimeSpan.FromSeconds(15)));
+                Assert.Throws<AggregateException>(() => Task.Run(() => dso.MeasureVRMS(ScopeSourceE.Channel2, null, AvergaeMeasE.DISPlay, VRMSOptionE.AC, 0)).Wait(TimeSpan.FromSeconds(15)));
             }
         }
 

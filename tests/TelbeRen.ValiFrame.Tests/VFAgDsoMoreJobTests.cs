@@ -114,6 +114,12 @@ namespace TelbeRen.ValiFrame.Tests
                 Assert.True(dso.GetMaskImpedance(out MaskImpedanceE impedance));
                 Assert.Equal(MaskImpedanceE.SeventyFiveOhms, impedance);
             }
+            using (StandIn standIn = new StandIn("old-firmware-answers.txt"))
+            {
+                VFAgDso dso = VFAgDsoJobTests.Connect(standIn);
+                dso.SetMaskEyeHorizontalScale(2e-10);
+                Assert.Equal(2e-10, dso.GetMaskEyeHorizontalScale());
+            }
         }
 
         [Fact]

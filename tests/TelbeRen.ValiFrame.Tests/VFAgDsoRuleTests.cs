@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Instruments;
 using Xunit;
@@ -25,6 +26,34 @@ namespace TelbeRen.ValiFrame.Tests
 
                 Assert.False(new VFAgDsoFilesystem(dso).InitDirectory(@"C:\Temp\vf"));
                 Assert.Contains(@":DISK:DELete ""C:\Temp\vf\sub", standIn.Received);
+            }
+        }
+
+        [Fact]
+        public void UnderACommaCultureNumbersAreSentAndReadWithADecimalPoint()
+        {
+            using (StandIn standIn = new StandIn("sample-answers.txt"))
+            {
+                VFAgDso dso = VFAgDsoJobTests.Connect(standIn);
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    dso.SetTriggerLevel(ScopeSourceE.Channel1, 0.25);
+                    Assert.Equal(0.25, dso.GetTriggerLevel(ScopeSourceE.Channel1));
+                    dso.SetLowThresHoldVoltage(2, 0.1);
+                    Assert.Equal(0.1, dso.GetLowThresHoldVoltage(2));
+                    dso.SetDfeTapValue(2, 0.05, EqualizerSourceE.Lane2);
+                    Assert.Equal(0.05, dso.GetDfeTapValue(2, EqualizerSourceE.Lane2));
+                    dso.SetTriggerAdvancedPatternMode(new VFTriggerAdvancedPatternSetup { PatternCondition = DsoTriggerPatternCondition.gtpcLT, Time = 1.5e-8, ChannelPatternLogic = 1, ChannelThreshold = 1 });
+                    Assert.True(dso.GetTriggerAdvancedPatternMode(out VFTriggerAdvancedPatternSetup pattern, 1, 1));
+                    Assert.Equal(1.5e-8, pattern.Time);
+                    dso.MeasureVTime(ScopeSourceE.Channel1, null, 2.5e-9, 0);
+                    Assert.Contains(":MEAS:VTIM? 2.5E-09,Channel1", standIn.Received);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                }
             }
         }
     }
