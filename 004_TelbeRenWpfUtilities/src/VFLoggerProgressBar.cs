@@ -14,7 +14,7 @@ namespace TelbeRen.WpfUtilities
 	{
 		/// <summary>
 		/// Null is accepted here; the progress methods check for it and log a debug warning instead
-		/// of driving a bar, while the severity handler does not check.
+		/// of driving a bar, and the severity handler then only tracks the severity.
 		/// </summary>
 		readonly IProgressBar m_ProgressBarViewModel;
 		/// <summary>
@@ -44,7 +44,7 @@ namespace TelbeRen.WpfUtilities
 			if (e.LogEntry.Severity > m_WorstCaseSeverity)
 			{
 				m_WorstCaseSeverity = e.LogEntry.Severity;
-				m_ProgressBarViewModel.UpdateSeverity(m_WorstCaseSeverity);
+				m_ProgressBarViewModel?.UpdateSeverity(m_WorstCaseSeverity);
 			}
 		}
 

@@ -28,6 +28,7 @@ namespace TelbeRen.WpfApplicationBase.Tests
         public void TheProgressBarTurnsOnlyWhenTheSeverityWorsensAndStartsOverOnCompletion()
         {
             RecordingProgressBar bar = new RecordingProgressBar();
+            new VFLoggerProgressBar(null);
             VFLoggerProgressBar logger = new VFLoggerProgressBar(bar);
             logger.Warning("disk almost full");
             logger.Info("still going");
