@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Prism.Regions;
 using TelbeRen.ValiFrame.Base.UserInteraction;
 using TelbeRen.ValiFrame.Logging;
@@ -34,6 +35,22 @@ namespace TelbeRen.WpfApplicationBase.Tests
         public void UpdateSeverity(VFLogSeverityE severity) => Calls.Add("severity " + severity);
         public void ResetProgress() => Calls.Add("reset");
         public void CompleteProgress() => Calls.Add("complete");
+    }
+
+    /// <summary>
+    /// A UI thread that runs each Send at once, then the one action given to it next.
+    /// </summary>
+    internal class InterleavingContext : SynchronizationContext
+    {
+        public Action After { get; set; }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            d(state);
+            Action after = After;
+            After = null;
+            after?.Invoke();
+        }
     }
 
     internal class RecordingUserInteraction : IUserInteraction

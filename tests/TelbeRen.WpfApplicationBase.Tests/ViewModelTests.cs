@@ -118,13 +118,19 @@ namespace TelbeRen.WpfApplicationBase.Tests
         [Fact]
         public void TheLogViewShowsEachNewEntryAndSelectsIt()
         {
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            InterleavingContext ui = new InterleavingContext();
+            SynchronizationContext.SetSynchronizationContext(ui);
             LogViewModel log = new LogViewModel(new VFLoggerProgressBar(new RecordingProgressBar()));
             VFLogger.Instance.Info("first");
             VFLogger.Instance.Warning("second");
             Assert.Equal(new[] { "first", "second" }, log.DisplayedLogs.Select(e => e.Message));
             Assert.Equal(VFLogSeverityE.Warning, log.SelectedLog.Severity);
             log.ClearLogCommand.Execute();
+            Assert.Empty(log.DisplayedLogs);
+
+            // The user clears the view right after an entry is added.
+            ui.After = () => log.ClearLogCommand.Execute();
+            VFLogger.Instance.Info("third");
             Assert.Empty(log.DisplayedLogs);
         }
 

@@ -52,11 +52,9 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
 
         private void Logger_NewLogEntryInsert(object sender, VFLogEntryEventArgs e)
         {
-            // Send blocks the logging thread until the add has run on the UI thread, so Last()
-            // afterwards sees the new entry.
-            uiContext.Send(x => DisplayedLogs.Add(e.LogEntry), null);
-            // The selection is set on the logging thread itself, outside the marshalled call.
-            SelectedLog = DisplayedLogs.Last();
+            // The add and the selection run together on the UI thread, so a clear from the view
+            // cannot come between them.
+            uiContext.Send(x => { DisplayedLogs.Add(e.LogEntry); SelectedLog = DisplayedLogs.Last(); }, null);
         }
 
         private DelegateCommand m_ShowLogFileCommand;
