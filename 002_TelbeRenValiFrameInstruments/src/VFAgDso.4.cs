@@ -689,8 +689,8 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            // Errors while setting horizontal limits are logged and swallowed, unlike the vertical
-            // setter. The first limit may already have been applied when the second fails.
+            // Errors while setting horizontal limits are logged and passed on to the caller. The
+            // first limit may already have been applied when the second fails.
             try
             {
                 SendCommand(":HIST:WIND:X1P " + startValue.ToScpiString());
@@ -699,6 +699,7 @@ namespace TelbeRen.ValiFrame.Instruments
             catch (Exception ex)
             {
                 Log.Internal(ex);
+                throw;
             }
         }
 

@@ -10,7 +10,7 @@ namespace TelbeRen.WpfUtilities
     /// state in the logging system. The VFLogger extensions ILoggerProgressBar are an easy way to implement this
     /// on the C# controller, this class is designed for python integration to get the same behaviors as well
     /// </summary>
-    public class VFLoggerProgressBar : ILoggerProgressBar
+    public class VFLoggerProgressBar : ILoggerProgressBar, System.IDisposable
 	{
 		/// <summary>
 		/// Null is accepted here; the progress methods check for it and log a debug warning instead
@@ -32,10 +32,18 @@ namespace TelbeRen.WpfUtilities
         {
 			m_ProgressBarViewModel = progressBarViewModel;
 			m_WorstCaseSeverity = VFLogSeverityE.Info;
-			// The handler is attached to the shared logger instance and never detached, so this
-			// object stays reachable through that event for as long as the logger lives.
+			// The handler is attached to the shared logger instance until Dispose detaches it, so
+			// this object stays reachable through that event until then.
 			VFLogger.NewLogEntryInsert += VFLogger_NewLogEntryInsert;
         }
+
+		/// <summary>
+		/// Detaches from the logger's event, so this object and its view model can be collected.
+		/// </summary>
+		public void Dispose()
+		{
+			VFLogger.NewLogEntryInsert -= VFLogger_NewLogEntryInsert;
+		}
 
 		private void VFLogger_NewLogEntryInsert(object sender, VFLogEntryEventArgs e)
 		{
