@@ -57,7 +57,7 @@ namespace TelbeRen.WpfApplicationBase
             this.DispatcherUnhandledException += ApplicationBase_DispatcherUnhandledException;
 
             // The progress bar's brushes are looked up in the application's resources.
-            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/TelbeRen.WpfApplicationBase;component/src/Resources/Brushes.xaml", UriKind.Relative) });
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/TelbeRen.WpfApplicationBase;component/Resources/Brushes.xaml", UriKind.Relative) });
 
             base.OnStartup(e);
         }
