@@ -124,7 +124,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         #endregion
 
-        #region Scope Configuration Part4
+        #region Acquisition Control
 
         public void StopAcquiring()
         {
@@ -373,12 +373,10 @@ namespace TelbeRen.ValiFrame.Instruments
 
             string operation_str = "";
 
-            // This while loop runs at most once and acts as a membership test. Any operation
-            // outside the list leaves the string empty, which triggers the exception.
-            while (operation == DsoMathFunctionE.DIFF || operation == DsoMathFunctionE.AVER || operation == DsoMathFunctionE.INV || operation == DsoMathFunctionE.FFT)
+            // Any operation outside the list leaves the string empty, which triggers the exception.
+            if (operation == DsoMathFunctionE.DIFF || operation == DsoMathFunctionE.AVER || operation == DsoMathFunctionE.INV || operation == DsoMathFunctionE.FFT)
             {
                 operation_str = ":" + operation.ToString();
-                break;
             }
             if (operation_str == "")
             {
@@ -400,9 +398,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
             string operation_str = "";
 
-            // This is the same single-pass membership test, for operations that take a source and
-            // a numeric constant.
-            while (operation == DsoMathFunctionE.ADD ||
+            // The same membership test, for operations that take a source and a numeric constant.
+            if (operation == DsoMathFunctionE.ADD ||
                 operation == DsoMathFunctionE.SUB ||
                 operation == DsoMathFunctionE.MULT ||
                 operation == DsoMathFunctionE.COMM ||
@@ -410,7 +407,6 @@ namespace TelbeRen.ValiFrame.Instruments
                 operation == DsoMathFunctionE.THR)
             {
                 operation_str = ":" + operation.ToString();
-                break;
             }
             if (operation_str == "")
             {
@@ -559,7 +555,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             Thread.Sleep((int)integrationTime);
             double value = GetResult("V amptd", source).Mean;
-            if (value > 1e+09)
+            if (value > VFAgDsoConst.LargestExpectedNumber)
             {
                 Log.Critical("V amptd measurement failed. No valid signals were found.");
                 throw new ApplicationException("V amptd measurement failed. No valid signals were found.");
@@ -576,15 +572,14 @@ namespace TelbeRen.ValiFrame.Instruments
             else
                 SendCommand(":MEAS:DELT " + sourceA.ToString() + ", " + sourceB.ToString());
             Thread.Sleep((int)(1000 * integrationTimeInSeconds));
-            double value = 0.0;
             var result = GetResult("Time", sourceA, sourceB);
-            value = result.Mean;
+            double value = result.Mean;
             // A mean above 1e+09 or a spread at or above maxStdDev triggers one direct :MEAS:DELT?
             // query as a second attempt. That reply has no spread, so only its value is checked.
-            if (value > 1e+09 || result.StdDev >= maxStdDev)
+            if (value > VFAgDsoConst.LargestExpectedNumber || result.StdDev >= maxStdDev)
             {
                 value = QueryDouble("Skew", ":MEAS:DELT? " + sourceA.ToString() + (sourceB == ScopeSourceE.NONE ? "" : ", " + sourceB.ToString()));
-                if (value > 1e+09)
+                if (value > VFAgDsoConst.LargestExpectedNumber)
                 {
                     throw new ApplicationException("Skew measurement failed. No valid signals were found.");
                 }
@@ -598,7 +593,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// </summary>
         public double MeasureSkew(ScopeSourceE sourceA, ScopeSourceE sourceB, VFScopeMeasurementSetup measurementSetup, double integrationTimeInSeconds)
         {
-            return MeasureSkew(sourceA, sourceB, measurementSetup, integrationTimeInSeconds, 1e+09);
+            return MeasureSkew(sourceA, sourceB, measurementSetup, integrationTimeInSeconds, VFAgDsoConst.LargestExpectedNumber);
         }
 
         public double MeasureSkewRepeated(ScopeSourceE sourceA, ScopeSourceE sourceB, double integrationTimeInSeconds)
@@ -606,7 +601,7 @@ namespace TelbeRen.ValiFrame.Instruments
             ClearDisplay();
             Thread.Sleep((int)(1000 * integrationTimeInSeconds));
             double value = GetResult("Time", sourceA, sourceB).Mean;
-            if (value > 1e+09)
+            if (value > VFAgDsoConst.LargestExpectedNumber)
             {
                 throw new ApplicationException("Skew measurement failed. No valid signals were found.");
             }
@@ -619,7 +614,7 @@ namespace TelbeRen.ValiFrame.Instruments
             SendCommand(":MEAS:RIS " + source.ToString());
             Thread.Sleep((int)(1000 * integrationTimeInSeconds));
             double value = GetResult("Rise time", source).Mean;
-            if (value > 1e+09)
+            if (value > VFAgDsoConst.LargestExpectedNumber)
             {
                 Log.Critical("Rise time measurement failed. No valid signals were found.");
                 throw new ApplicationException("Rise time measurement failed. No valid signals were found.");
@@ -637,7 +632,7 @@ namespace TelbeRen.ValiFrame.Instruments
             SendCommand(":MEAS:FALL " + source.ToString());
             Thread.Sleep((int)(1000 * integrationTimeInSeconds));
             double value = GetResult("Fall time", source).Mean;
-            if (value > 1e+09)
+            if (value > VFAgDsoConst.LargestExpectedNumber)
             {
                 Log.Critical("Fall time measurement failed. No valid signals were found.");
                 throw new ApplicationException("Fall time measurement failed. No valid signals were found.");
@@ -658,7 +653,7 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // The current all-edges analysis setting is read first so the finally block can
             // restore it whether the data rate read succeeds or throws.
-            var m_AnalyzeAllEdges = AnalyzeAllEdges.Get();
+            var analyzeAllEdges = AnalyzeAllEdges.Get();
             try
             {
                 AnalyzeAllEdges.Set(true);
@@ -668,7 +663,7 @@ namespace TelbeRen.ValiFrame.Instruments
             }
             finally
             {
-                AnalyzeAllEdges.Set(m_AnalyzeAllEdges);
+                AnalyzeAllEdges.Set(analyzeAllEdges);
             }
         }
         private double GetDataRate(ScopeSourceE source, TimeSpan integrationTime)
@@ -755,7 +750,7 @@ namespace TelbeRen.ValiFrame.Instruments
             ScopeMeasResult period = GetResult("Period", source);
             // The limit is checked against Max rather than Mean, so a single invalid period sample
             // fails the whole measurement.
-            if (period.Max > 1e+09)
+            if (period.Max > VFAgDsoConst.LargestExpectedNumber)
             {
                 Log.Critical("Period measurement failed. No valid signals were found.");
                 throw new ApplicationException("Period measurement failed. No valid signals were found.");

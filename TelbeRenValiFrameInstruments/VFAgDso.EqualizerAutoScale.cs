@@ -686,11 +686,11 @@ namespace TelbeRen.ValiFrame.Instruments
           }
           else if (measuredAmplitude <= 0.5 * guessedScale)
           {
-            guessedScale = measuredAmplitude * 4 / 8;
+            guessedScale = measuredAmplitude * 4 / NumberOfVerticalDivisions;
           }
           else
           {
-            guessedScale = measuredAmplitude * 2 / 8;
+            guessedScale = measuredAmplitude * 2 / NumberOfVerticalDivisions;
           }
           // Clamps the scale to the range 0.01 V/div to minimumVScale.
           guessedScale = Math.Max(Math.Min(guessedScale, minimumVScale), 0.01);
@@ -711,7 +711,7 @@ namespace TelbeRen.ValiFrame.Instruments
         }
 
         // Set final vertical scale
-        guessedScale = measuredAmplitude / 8 / desiredHeight;
+        guessedScale = measuredAmplitude / NumberOfVerticalDivisions / desiredHeight;
         guessedOffset = measuredOffset;
         guessedScale = Math.Max(Math.Min(guessedScale, minimumVScale), 0.01);
 
@@ -875,10 +875,10 @@ namespace TelbeRen.ValiFrame.Instruments
       {
         // The coarse scale is 0.5 V/div on UXR Senior, 1.5 V/div with InfiniiMode3A probes, and
         // otherwise 1 V/div.
-        double savedScale = IsUxrSenior ? 0.5 : 1.0;
+        double coarseScale = IsUxrSenior ? 0.5 : 1.0;
         if (source >= ScopeSourceE.Channel1 && source <= ScopeSourceE.Channel4 && GetChannel(source).GetProbeAmplifierType() == VFDsoProbeAmplifierE.InfiniiMode3A)
         {
-          savedScale = 1.5;
+          coarseScale = 1.5;
         }
 
         // First check if scale and offset internally are within tolerance, at most 10 iterations
@@ -886,24 +886,24 @@ namespace TelbeRen.ValiFrame.Instruments
         {
           try
           {
-            SetScale(source, savedScale);
+            SetScale(source, coarseScale);
             SetOffset(source, offset);
             SetScale(source, voltsPerDiv);
             double newOffset = GetOffset(source);
             double newScale = GetScale(source);
             bool ok = true;
             // Tolerance is 10% relative, or 25% below 0.025 V/div or 0.025 V offset.
-            double voltd = 0.25;
-            if (voltsPerDiv >= 0.025) voltd = 0.1;
-            double offsetd = 0.25;
-            if (Math.Abs(offset) >= 0.025) offsetd = 0.1;
-            if (Math.Abs((newScale - voltsPerDiv) / voltsPerDiv) > voltd)
+            double scaleTolerance = 0.25;
+            if (voltsPerDiv >= 0.025) scaleTolerance = 0.1;
+            double offsetTolerance = 0.25;
+            if (Math.Abs(offset) >= 0.025) offsetTolerance = 0.1;
+            if (Math.Abs((newScale - voltsPerDiv) / voltsPerDiv) > scaleTolerance)
             {
               ok = false;
             }
             // The offset is checked only when it exceeds a quarter of a division; this also avoids
             // dividing by a near-zero offset.
-            if (Math.Abs(offset) > voltsPerDiv / 4 && Math.Abs((newOffset - offset) / offset) > offsetd)
+            if (Math.Abs(offset) > voltsPerDiv / 4 && Math.Abs((newOffset - offset) / offset) > offsetTolerance)
             {
               // If applied offset is big, check also offset; otherwise use default allowed offset deviation
               ok = false;
@@ -919,7 +919,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // Let us see if this helps the next iteration
           }
           // Increase scale to see if the setting works a few times
-          voltsPerDiv = Math.Min(voltsPerDiv * 2, savedScale);
+          voltsPerDiv = Math.Min(voltsPerDiv * 2, coarseScale);
           SetScale(source, voltsPerDiv);
         }
       }
@@ -937,7 +937,7 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (scopeSource == ScopeSourceE.CtleEqualizer)
       {
-        SetEqualCtleVerticalRange(scale * 8);
+        SetEqualCtleVerticalRange(scale * NumberOfVerticalDivisions);
       }
       else
       {
@@ -980,7 +980,7 @@ namespace TelbeRen.ValiFrame.Instruments
     {
       if (scopeSource == ScopeSourceE.CtleEqualizer)
       {
-        return GetEqualCtleVerticalRange() / 8;
+        return GetEqualCtleVerticalRange() / NumberOfVerticalDivisions;
       }
       var myChannel = GetSource(scopeSource);
       if (myChannel.GetDifferential())

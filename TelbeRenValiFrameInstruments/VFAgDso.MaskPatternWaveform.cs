@@ -255,8 +255,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		/// <param name="number">The channel or function number.</param>
 		public void GetMaskSource(out MaskSourceE source, out int number)
 		{
-			string result;
-			result = QueryString(":MTES:SOUR?");
+			string result = QueryString(":MTES:SOUR?");
 			int statlen = result.Length;
 			if (result.StartsWith("CHAN"))
 				source = MaskSourceE.Channel;
@@ -361,8 +360,8 @@ namespace TelbeRen.ValiFrame.Instruments
 			// If current scale setting isn't at least 1 division per
 			// mask width, set it to 1 div per mask width. This prevents
 			// the scope from tripping over itself.
-			if (tbscale*10 < xDelta)
-				SetTimeBaseScale(xDelta / 10);
+			if (tbscale * NumberOfHorizontalDivisions < xDelta)
+				SetTimeBaseScale(xDelta / NumberOfHorizontalDivisions);
 			// A failing mask is first moved so it is centred on the time base position before the
 			// search starts.
 			if (GetMaskFailureCount(frontRegion) != 0.0 || GetMaskFailureCount(backRegion) != 0.0)
@@ -508,8 +507,7 @@ namespace TelbeRen.ValiFrame.Instruments
 				number = 0;
 				return false;
 			}
-			string result;
-			result = QueryString(":MTESt:AMASk:SOURce?");
+			string result = QueryString(":MTESt:AMASk:SOURce?");
 			if (result.StartsWith("CHAN"))
 				source = MaskSourceE.Channel;
 			else
@@ -635,8 +633,7 @@ namespace TelbeRen.ValiFrame.Instruments
 				foldingBit = MaskFoldingTypeE.ClockRecovery;
 				return false;
 			}
-			string result;
-			result = QueryString(":MTESt:FOLDing:BITS?");
+			string result = QueryString(":MTESt:FOLDing:BITS?");
 			// The folding type is told apart by the first letter of the reply; anything not
 			// starting with B or T maps to SpecialBit.
 			if (result.StartsWith("B"))
@@ -671,8 +668,7 @@ namespace TelbeRen.ValiFrame.Instruments
 				impedance = MaskImpedanceE.FiftyOhms;
 				return false;
 			}
-			string strImpedance;
-			strImpedance = QueryString(":MTESt:IMPedance?").Trim();
+			string strImpedance = QueryString(":MTESt:IMPedance?").Trim();
 			if (strImpedance.StartsWith("N"))
 				impedance = MaskImpedanceE.FiftyOhms;    // FIFTy => NORMal
 			else if (strImpedance.Equals("IMP75"))
@@ -711,7 +707,7 @@ namespace TelbeRen.ValiFrame.Instruments
 			SetTimeBasePosition(setup.TriggerOffset);
             // The record is spread over ten divisions, e.g. 10000 samples at 10 GS/s give a 1 µs
             // record and 100 ns per division.
-            SetTimeBaseScale(setup.NrOfSamples / setup.SampleRate / 10);
+            SetTimeBaseScale(setup.NrOfSamples / setup.SampleRate / NumberOfHorizontalDivisions);
 			SetInterpolate(false);
 			// Every channel and function is hidden first and only the requested source is shown
 			// afterwards, so only that trace stays on screen.
@@ -762,61 +758,60 @@ namespace TelbeRen.ValiFrame.Instruments
 			// Half a bit period in samples, e.g. 40 GS/s at 10 Gb/s gives 4 samples per bit and
 			// minSamples 2. Each bit is later read this far after its boundary.
 			int minSamples = (int)Math.Round(sampleRate / dataRate * 0.5);
-            // Despite its name, this list holds every level change, rising or falling, as the
-            // index of the sample just before the change.
-            ArrayList risingEdges = new ArrayList();
+            // Every level change, rising or falling, as the index of the sample just before the
+            // change.
+            ArrayList levelChanges = new ArrayList();
             for (int i = 0; i < waveform.Count - 1; i++)
             {
                 if (blwaveform[i] != blwaveform[i + 1])
                 {
-                    int temp = i;
                     // A transition closer than minSamples to the last one kept is dropped, so
                     // short glitches around the threshold do not create extra bits.
-                    if (risingEdges.Count <= 0 || temp - (int)risingEdges[risingEdges.Count - 1] >= minSamples)
-                        risingEdges.Add(temp);
+                    if (levelChanges.Count <= 0 || i - (int)levelChanges[levelChanges.Count - 1] >= minSamples)
+                        levelChanges.Add(i);
                 }
             }
             // With no transition at all no bit boundary is known, so an empty pattern is returned
             // even for a constant waveform.
-            if (risingEdges.Count < 1)
+            if (levelChanges.Count < 1)
 				return "";
 			else
 			{
-				ArrayList risingEdgesModified = new ArrayList();
+				ArrayList bitBoundaries = new ArrayList();
 				// Gaps of at least one and a half bit periods hold repeated bits, e.g. 6 samples
 				// at 4 samples per bit.
 				int minSamplesForHold = (int)Math.Round(sampleRate / dataRate * 1.5);
-				for (int i = 0; i < risingEdges.Count - 1; i++)
+				for (int i = 0; i < levelChanges.Count - 1; i++)
 				{
-					risingEdgesModified.Add(risingEdges[i]);
-					int sampleDistance = (int)risingEdges[i + 1] - (int)risingEdges[i];
+					bitBoundaries.Add(levelChanges[i]);
+					int sampleDistance = (int)levelChanges[i + 1] - (int)levelChanges[i];
 					if (sampleDistance >= minSamplesForHold)
 					{
 						// Bits hidden in a long run are counted from its length, e.g. a gap of 12
 						// samples at 4 per bit gives round(12/4 - 1) = 2 extra bits.
-						int numberOfBitsBetweenRisingEdges = (int)Math.Round((double)sampleDistance / (sampleRate / dataRate) - 1);
+						int numberOfBitsBetweenChanges = (int)Math.Round(sampleDistance / (sampleRate / dataRate) - 1);
 						// The inserted boundaries split the gap evenly, e.g. 12 samples into three
 						// bits spaced 4 apart, placed at +4 and +8.
-						double offsetToUse = (double)sampleDistance / (numberOfBitsBetweenRisingEdges + 1);
-						for (int j = 0; j < numberOfBitsBetweenRisingEdges; j++)
+						double offsetToUse = (double)sampleDistance / (numberOfBitsBetweenChanges + 1);
+						for (int j = 0; j < numberOfBitsBetweenChanges; j++)
 						{
-							int position = (int)Math.Round((int)risingEdges[i] + (j + 1) * offsetToUse);
-							risingEdgesModified.Add(position);
+							int position = (int)Math.Round((int)levelChanges[i] + (j + 1) * offsetToUse);
+							bitBoundaries.Add(position);
 						}
 					}
 				}
 				// The last kept transition is appended here because the loop above stops one short
 				// of it.
-				risingEdgesModified.Add((int)risingEdges[risingEdges.Count - 1]);
+				bitBoundaries.Add((int)levelChanges[levelChanges.Count - 1]);
 
 				StringBuilder strPattern = new StringBuilder();
 				// Only the bit after the final boundary is unframed, so the pattern is one character
 				// shorter than the boundary list.
-				for (int i = 0; i < risingEdgesModified.Count - 1; i++)
+				for (int i = 0; i < bitBoundaries.Count - 1; i++)
 				{
 					// Each bit is read half a bit period after its boundary, near the middle of
 					// the bit.
-					int positionWithinBit = (int)risingEdgesModified[i] + minSamples;
+					int positionWithinBit = (int)bitBoundaries[i] + minSamples;
 					if (blwaveform[positionWithinBit])
 						strPattern.Append("1");
 					else
@@ -850,7 +845,7 @@ namespace TelbeRen.ValiFrame.Instruments
 			SetTriggerLevel(setup.TriggerSource, setup.TriggerLevel);
 			SetSampling(setup.NrOfSamples, setup.SampleRate);
 			SetTimeBasePosition(setup.TriggerOffset);
-            SetTimeBaseScale(setup.NrOfSamples / setup.SampleRate / 10);
+            SetTimeBaseScale(setup.NrOfSamples / setup.SampleRate / NumberOfHorizontalDivisions);
 			SetInterpolate(false);
             DisplaySource(ScopeSourceE.Channel1, false);
 			DisplaySource(ScopeSourceE.Channel2, false);
@@ -875,14 +870,14 @@ namespace TelbeRen.ValiFrame.Instruments
 				else
 					blwaveform[i] = true;
 			}
-			// create risingEdges vector
-			ArrayList risingEdges = new ArrayList();
-			ArrayList edgePosTimes = new ArrayList();
-			ArrayList levelTimes = new ArrayList();
+			// start time, duration and level of each run
+			ArrayList runStartTimes = new ArrayList();
+			ArrayList runDurations = new ArrayList();
+			ArrayList runLevels = new ArrayList();
 			// The length of each run counts the sample that starts it, so the counter starts at 1
 			// for the first run and restarts at 0 on each change.
-			int iLevelsMins = 1;
-			int iEdgesPlus = 0;
+			int runLength = 1;
+			int runStart = 0;
 			for (int i = 1; i < setup.NrOfSamples; i++)
 			{
 				// bit boundaries
@@ -891,17 +886,17 @@ namespace TelbeRen.ValiFrame.Instruments
 					// The time of the run start relative to the trigger, assuming the trigger sits
 					// in the middle of the record. E.g. 1000 samples at 1 GS/s with the run
 					// starting at index 600 gives 100 ns plus the trigger offset.
-					risingEdges.Add((double)(iEdgesPlus - setup.NrOfSamples / 2) / setup.SampleRate + setup.TriggerOffset);
+					runStartTimes.Add((runStart - setup.NrOfSamples / 2) / setup.SampleRate + setup.TriggerOffset);
 					// Run length in seconds. Only runs ended by a transition are stored, so the
 					// final run of the capture is never recorded.
-					edgePosTimes.Add((double)iLevelsMins / setup.SampleRate);
+					runDurations.Add(runLength / setup.SampleRate);
 					// The level of the run that just ended, paired by index with its length and
 					// start time.
-					levelTimes.Add(blwaveform[i - 1]);
-					iLevelsMins = 0;
-					iEdgesPlus = i;
+					runLevels.Add(blwaveform[i - 1]);
+					runLength = 0;
+					runStart = i;
 				}
-				iLevelsMins++;
+				runLength++;
 			}
 			// convert pattern to digital vector
 			bool[] digitalOldPatternToCheckFor = new bool[setup.Pattern.Length];
@@ -916,56 +911,56 @@ namespace TelbeRen.ValiFrame.Instruments
 				k++;
 			}
 			// eye pattern edge and levels vectors
-			ArrayList eyepatEdgePosTimes = new ArrayList();
-			ArrayList eyepatLevelTimes = new ArrayList();
-			iLevelsMins = 1;
+			ArrayList patternRunDurations = new ArrayList();
+			ArrayList patternRunLevels = new ArrayList();
+			runLength = 1;
 			for (int i = 1; i < digitalOldPatternToCheckFor.Length; i++)
 			{
 				if (digitalOldPatternToCheckFor[i] != digitalOldPatternToCheckFor[i - 1])
 				{
 					// The expected pattern is turned into run lengths in seconds at the data rate,
 					// the same form as the captured runs. Its last run is also left out.
-					eyepatEdgePosTimes.Add((double)iLevelsMins / setup.DataRate);
-					eyepatLevelTimes.Add(digitalOldPatternToCheckFor[i - 1]);
-					iLevelsMins = 0;
+					patternRunDurations.Add(runLength / setup.DataRate);
+					patternRunLevels.Add(digitalOldPatternToCheckFor[i - 1]);
+					runLength = 0;
 				}
-				iLevelsMins++;
+				runLength++;
 			}
 			// The upper bound keeps k1 + j1 inside the captured run lists for every expected run.
-			for (int k1 = 0; k1 < (risingEdges.Count - eyepatEdgePosTimes.Count); k1++)
+			for (int k1 = 0; k1 < (runStartTimes.Count - patternRunDurations.Count); k1++)
 			{
-				bool boolFound = true;
+				bool found = true;
 				int j1 = 0;
 				// A candidate position must start with a run of the same level as the pattern's
 				// first run.
-				if ((bool)levelTimes[k1] == (bool)eyepatLevelTimes[0])
+				if ((bool)runLevels[k1] == (bool)patternRunLevels[0])
 				{
-					foreach (double time in eyepatEdgePosTimes)
+					foreach (double time in patternRunDurations)
 					{
 						// The first run may have started before the match begins, so it only needs
 						// to be at least as long as expected, less half a bit.
 						if (j1 == 0)
 						{
-							if ((double)edgePosTimes[k1 + j1] < time - 0.5 / setup.DataRate)
+							if ((double)runDurations[k1 + j1] < time - 0.5 / setup.DataRate)
 							{
-								boolFound = false;
+								found = false;
 								break;
 							}
 						}
-						else if ((double)edgePosTimes[k1 + j1] < time - 0.5 / setup.DataRate ||
-							(double)edgePosTimes[k1 + j1] > time + 0.5 / setup.DataRate)
+						else if ((double)runDurations[k1 + j1] < time - 0.5 / setup.DataRate ||
+							(double)runDurations[k1 + j1] > time + 0.5 / setup.DataRate)
 						{
-							boolFound = false;
+							found = false;
 							break;
 						}
 						j1++;
 					}
 					// found pattern
-					if (boolFound)
+					if (found)
 					{
 						// The reported position is the time of the first matching run's start, not
 						// an index.
-						startPosition = (double)risingEdges[k1];
+						startPosition = (double)runStartTimes[k1];
 						return true;
 					}
 				}
@@ -1012,7 +1007,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// <returns>A list of x data values.</returns>
         public System.Collections.Generic.List<double> GetWaveformXData(ScopeSourceE source, int size)
         {
-            System.Collections.Generic.List<double> yIncrementList = new System.Collections.Generic.List<double>(size);
+            System.Collections.Generic.List<double> xData = new System.Collections.Generic.List<double>(size);
             this.SetWaveformSource(source);
             double xIncrement = this.GetWaveFormXIncrement();
             double xOrigin = this.GetWaveFormXOrigin();
@@ -1023,8 +1018,8 @@ namespace TelbeRen.ValiFrame.Instruments
             // Each x value is the origin plus i times the increment, e.g. origin 0 with 1 ns
             // increments gives 0, 1 ns, 2 ns and so on.
             for (int i = 0; i < size; i++)
-                yIncrementList.Add((i * xIncrement) + xOrigin);
-            return yIncrementList;
+                xData.Add((i * xIncrement) + xOrigin);
+            return xData;
         }
 
         public System.Collections.Generic.List<double> GetWaveformYData(ScopeSourceE source, bool highResolution)
@@ -1090,21 +1085,21 @@ namespace TelbeRen.ValiFrame.Instruments
 
         private System.Collections.Generic.List<double> GetWaveformYDataInternal(bool highResolution, int startIndex, int size, double yIncrement, double yOrigin)
         {
-            System.Collections.Generic.List<double> yIncrementList;
+            System.Collections.Generic.List<double> yData;
             if (highResolution)
-                yIncrementList = QueryInt16Array("Waveform Data", ":WAVeform:DATa? " + (startIndex + 1) + "," + size)
+                yData = QueryInt16Array("Waveform Data", ":WAVeform:DATa? " + (startIndex + 1) + "," + size)
                     .ToList()
                     .ConvertAll(x => (x * yIncrement) + yOrigin);
             else
-                yIncrementList = QueryInt8Array("Waveform Data", ":WAVeform:DATa? " + (startIndex + 1) + "," + size)
+                yData = QueryInt8Array("Waveform Data", ":WAVeform:DATa? " + (startIndex + 1) + "," + size)
                     .ToList()
                     .ConvertAll(x => (x * yIncrement) + yOrigin);
             GC.Collect();
             // A shorter reply is padded by repeating its last value, so the result always has
             // exactly size entries.
-            while (yIncrementList.Count < size)
-                yIncrementList.Add(yIncrementList.Last());
-            return yIncrementList;
+            while (yData.Count < size)
+                yData.Add(yData.Last());
+            return yData;
         }
 
 		/// <summary>

@@ -375,15 +375,15 @@ namespace TelbeRen.ValiFrame.Instruments
                 returnValue = Double.NaN;
             return returnValue;
         }
-        private string GetMeasurementSourceName(ScopeSourceE source2)
+        private string GetMeasurementSourceName(ScopeSourceE source)
         {
-            switch (source2)
+            switch (source)
             {
                 case ScopeSourceE.Channel1:
                     // A differential input is named after its channel pair, and the partner
                     // channel depends on how many channels the scope has: with two channels
                     // channel 1 pairs with 2, otherwise with 3.
-                    if (((IVFScopeInputChannel)GetSource(source2)).GetDifferential())
+                    if (GetSource(source).GetDifferential())
                     {
                         if (m_NumberOfChannels == 2)
                         {
@@ -403,7 +403,7 @@ namespace TelbeRen.ValiFrame.Instruments
                     else
                         return "1";
                 case ScopeSourceE.Channel2:
-                    if (((IVFScopeInputChannel)GetSource(source2)).GetDifferential())
+                    if (GetSource(source).GetDifferential())
                     {
                         if (m_NumberOfChannels == 2)
                         {
@@ -416,7 +416,7 @@ namespace TelbeRen.ValiFrame.Instruments
                     }
                     return "2";
                 case ScopeSourceE.Channel3:
-                    if (((IVFScopeInputChannel)GetSource(source2)).GetDifferential())
+                    if (GetSource(source).GetDifferential())
                     {
                         return "1+3";
                     }
@@ -427,7 +427,7 @@ namespace TelbeRen.ValiFrame.Instruments
                     else
                         return "3";
                 case ScopeSourceE.Channel4:
-                    if (((IVFScopeInputChannel)GetSource(source2)).GetDifferential())
+                    if (GetSource(source).GetDifferential())
                     {
                         return "2+4";
                     }
@@ -801,14 +801,14 @@ namespace TelbeRen.ValiFrame.Instruments
         public bool MeasureSeparatedJitterT(int transitions, int maxRun)
         {
             int lastCount = 0;
-            bool MeasureSeparatedJitterT = true;
+            bool measured = true;
 
             if (!Connected)
             {
                 // Without a connection the data is reset to NaN but the call still reports
                 // success.
                 m_SeparatedJitterData = new VFSeparatedJitterData(double.NaN);
-                return MeasureSeparatedJitterT;
+                return measured;
             }
 
             // Clearing the flag makes the first pass start with lastCount at 0.
@@ -854,7 +854,7 @@ namespace TelbeRen.ValiFrame.Instruments
                 throw new ApplicationException("Could not measure jitter!");
             }
 
-            return MeasureSeparatedJitterT;
+            return measured;
         }
 
         public VFSeparatedJitterData SplitJitterStringIntoSepartedValues(string[] results)
@@ -869,18 +869,18 @@ namespace TelbeRen.ValiFrame.Instruments
                 string label = results[i];
                 string resultString = results[i + 1];
 
-                double resultValue = ParseValue(results[i + 2]);
+                double resultState = ParseValue(results[i + 2]);
 
                 // A state above 1 marks the entry as not measured, so its value is skipped; a
                 // state of 0 or 1 is accepted.
-                bool measurementExecuted = resultValue > 1.0 ? true : false;
+                bool notMeasured = resultState > 1.0;
 
                 // The TJ entry's state is kept as the error code whether or not it was measured,
                 // which is how E43 and E46 reach the loop above.
                 if (label.Contains("TJ"))
-                    separatedJitterData.ErrorCode = (VFSeparatedJitterErrorCodeE)(int)resultValue;
+                    separatedJitterData.ErrorCode = (VFSeparatedJitterErrorCodeE)(int)resultState;
 
-                if (!measurementExecuted)
+                if (!notMeasured)
                 {
 
                     if (label.Contains("TJ"))

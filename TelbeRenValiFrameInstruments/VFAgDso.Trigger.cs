@@ -72,8 +72,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // default in place. The trimmed reply must equal the short form exactly; the long form
             // will not match.
             DsoTriggerSweepE mode = DsoTriggerSweepE.dtsAUTO;
-            string response = "AUTO";
-            response = this.QueryString(":TRIGger:SWEep?");
+            string response = this.QueryString(":TRIGger:SWEep?");
             switch (response.Trim())
             {
                 case "AUTO":
@@ -161,23 +160,23 @@ namespace TelbeRen.ValiFrame.Instruments
         /// </summary>
         private DsoTriggerSourceE GetChannelByNumber(int number)
         {
-            DsoTriggerSourceE tmpChannel;
+            DsoTriggerSourceE channel;
             switch (number)
             {
                 case 1:
-                    tmpChannel = DsoTriggerSourceE.dtsCHAN1;
+                    channel = DsoTriggerSourceE.dtsCHAN1;
                     break;
                 case 2:
-                    tmpChannel = DsoTriggerSourceE.dtsCHAN2;
+                    channel = DsoTriggerSourceE.dtsCHAN2;
                     break;
                 case 3:
-                    tmpChannel = DsoTriggerSourceE.dtsCHAN3;
+                    channel = DsoTriggerSourceE.dtsCHAN3;
                     break;
                 default:
-                    tmpChannel = DsoTriggerSourceE.dtsCHAN4;
+                    channel = DsoTriggerSourceE.dtsCHAN4;
                     break;
             }
-            return tmpChannel;
+            return channel;
         }
         
         /// <summary>
@@ -335,23 +334,23 @@ namespace TelbeRen.ValiFrame.Instruments
             // condition takes: a time and GT mode for GT, a time for LT, and the GT then LT times
             // for a range. Any other condition gets no condition command at all, and the message
             // then begins with ";:".
-            string ConditionCmd = ":TRIGger:ADVanced:PATTern:CONDition " + patternSetup.PatternCondition.ToScpiString();
+            string conditionCmd = ":TRIGger:ADVanced:PATTern:CONDition " + patternSetup.PatternCondition.ToScpiString();
             switch (patternSetup.PatternCondition)
             {
                 case DsoTriggerPatternCondition.gtpcENTERs:
-                    cmd.Append(ConditionCmd);
+                    cmd.Append(conditionCmd);
                     break;
                 case DsoTriggerPatternCondition.gtpcEXIT:
-                    cmd.Append(ConditionCmd);
+                    cmd.Append(conditionCmd);
                     break;
                 case DsoTriggerPatternCondition.gtpcGT:
-                    cmd.Append(ConditionCmd + "," + patternSetup.Time.ToScpiString() + "," + patternSetup.GtMode.ToScpiString());
+                    cmd.Append(conditionCmd + "," + patternSetup.Time.ToScpiString() + "," + patternSetup.GtMode.ToScpiString());
                     break;
                 case DsoTriggerPatternCondition.gtpcLT:
-                    cmd.Append(ConditionCmd + "," + patternSetup.Time.ToScpiString());
+                    cmd.Append(conditionCmd + "," + patternSetup.Time.ToScpiString());
                     break;
                 case DsoTriggerPatternCondition.gtpcRange:
-                    cmd.Append(ConditionCmd + "," + patternSetup.GtTime.ToScpiString() + "," + patternSetup.LtTime.ToScpiString());
+                    cmd.Append(conditionCmd + "," + patternSetup.GtTime.ToScpiString() + "," + patternSetup.LtTime.ToScpiString());
                     break;
                 default:
                     break;
@@ -618,16 +617,15 @@ namespace TelbeRen.ValiFrame.Instruments
             delaySetup.ArmSource = DsoTriggerSourceE.dtsCHAN1;
             delaySetup.ArmSlope = DsoTriggerSlopeE.dtlfPOS;
 
-            response = "";
             if (delayByTime)
             {
                 response = this.QueryString(":TRIGger:ADVanced:DELay:TDLY:ARM:SOURce?");
                 if (response.Equals("")) return false;
-                int tmpNum = int.Parse(response.Substring(response.Length - 2));
+                int channelNumber = int.Parse(response.Substring(response.Length - 2));
                 // Sources in this method are mapped through GetChannelByNumber with no AUX check,
                 // so a non-channel source is reported as whichever channel its last two characters
                 // select.
-                delaySetup.ArmSource = GetChannelByNumber(tmpNum);
+                delaySetup.ArmSource = GetChannelByNumber(channelNumber);
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:TDLY:ARM:SLOPe?");
                 if (response.Equals("")) return false;
@@ -644,8 +642,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:TDLY:TRIGger:SOURce?");
                 if (response.Equals("")) return false;
-                tmpNum = int.Parse(response.Substring(response.Length - 2));
-                delaySetup.TriggerSource = GetChannelByNumber(tmpNum);
+                channelNumber = int.Parse(response.Substring(response.Length - 2));
+                delaySetup.TriggerSource = GetChannelByNumber(channelNumber);
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:TDLY:TRIGger:SLOPe?");
                 if (response.Equals("")) return false;
@@ -662,8 +660,8 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 response = this.QueryString(":TRIGger:ADVanced:DELay:EDLY:ARM:SOURce?");
                 if (response.Equals("")) return false;
-                int tmpNum = int.Parse(response.Substring(response.Length - 2));
-                delaySetup.ArmSource = GetChannelByNumber(tmpNum);
+                int channelNumber = int.Parse(response.Substring(response.Length - 2));
+                delaySetup.ArmSource = GetChannelByNumber(channelNumber);
 
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:EDLY:ARM:SLOPe?");
@@ -684,8 +682,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:EDLY:EVENt:SOURce?");
                 if (response.Equals("")) return false;
-                tmpNum = int.Parse(response.Substring(response.Length - 2));
-                delaySetup.EventSource = GetChannelByNumber(tmpNum);
+                channelNumber = int.Parse(response.Substring(response.Length - 2));
+                delaySetup.EventSource = GetChannelByNumber(channelNumber);
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:EDLY:EVENt:SLOPe?");
                 if (response.Equals("")) return false;
@@ -699,8 +697,8 @@ namespace TelbeRen.ValiFrame.Instruments
                 }
                 response = this.QueryString(":TRIGger:ADVanced:DELay:EDLY:TRIGger:SOURce?");
                 if (response.Equals("")) return false;
-                tmpNum = int.Parse(response.Substring(response.Length - 2));
-                delaySetup.TriggerSource = GetChannelByNumber(tmpNum);
+                channelNumber = int.Parse(response.Substring(response.Length - 2));
+                delaySetup.TriggerSource = GetChannelByNumber(channelNumber);
 
                 response = this.QueryString(":TRIGger:ADVanced:DELay:EDLY:TRIGger:SLOPe?");
                 if (response.Equals("")) return false;
@@ -795,8 +793,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
             response = this.QueryString(":TRIGger:ADVanced:TV:STV:SOURce?");
             if (response.Equals("")) return false;
-            int tmpNum = int.Parse(response.Substring(response.Length - 2));
-            stvSetup.Source = GetChannelByNumber(tmpNum);
+            int channelNumber = int.Parse(response.Substring(response.Length - 2));
+            stvSetup.Source = GetChannelByNumber(channelNumber);
 
             response = this.QueryString(":TRIGger:ADVanced:TV:STV:SPOLarity?");
             if (response.Equals("")) return false;
@@ -856,8 +854,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
             response = this.QueryString(":TRIGger:ADVanced:TV:UDTV:SOURce?");
             if (response.Equals("")) return false;
-            int tmpNum = int.Parse(response.Substring(response.Length - 2));
-            udtvSetup.Source = GetChannelByNumber(tmpNum);
+            int channelNumber = int.Parse(response.Substring(response.Length - 2));
+            udtvSetup.Source = GetChannelByNumber(channelNumber);
             return true;
         }
 
@@ -920,8 +918,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
             response = this.QueryString(":TRIGger:ADVanced:VIOLation:PWIDth:SOURce?");
             if (response.Equals("")) return false;
-            int tmpNum = int.Parse(response.Substring(response.Length - 2));
-            pwSetup.Source = GetChannelByNumber(tmpNum);
+            int channelNumber = int.Parse(response.Substring(response.Length - 2));
+            pwSetup.Source = GetChannelByNumber(channelNumber);
 
             pwSetup.Width = QueryDouble("Trigger Violation PW width", ":TRIGger:ADVanced:VIOLation:PWIDth:WIDTh?");
 

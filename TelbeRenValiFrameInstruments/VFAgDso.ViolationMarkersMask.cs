@@ -93,8 +93,7 @@ namespace TelbeRen.ValiFrame.Instruments {
             setupModeSetup.HoldTime = 1.5E-9;
             setupModeSetup.LowThreshold = -0.2;
             setupModeSetup.SetupTime = 1.5E-9;
-            var result = "";
-            result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:MODE?");
+            var result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:MODE?");
             // Mode is decided by the prefix of the reply. "SH" does not start with "H", so the two
             // checks cannot overlap, and any other reply, including an empty one, is treated as
             // Setup.
@@ -117,8 +116,8 @@ namespace TelbeRen.ValiFrame.Instruments {
                 // The channel number is taken from the last two characters of the reply. int.Parse
                 // throws if they are not a number, so such a reply ends with an exception rather
                 // than false.
-                var resultInt = int.Parse(result.Substring(result.Length - 2));
-                setupModeSetup.ClockSource = GetChannelByNumber(resultInt);
+                var channelNumber = int.Parse(result.Substring(result.Length - 2));
+                setupModeSetup.ClockSource = GetChannelByNumber(channelNumber);
                 // Clock Source Edge
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:HOLD:CSOurce:EDGE?");
                 if (result.Equals(""))
@@ -137,8 +136,8 @@ namespace TelbeRen.ValiFrame.Instruments {
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:HOLD:DSOurce?");
                 if (result.Equals(""))
                     return false;
-                resultInt = int.Parse(result.Substring(result.Length - 2));
-                setupModeSetup.DataSource = GetChannelByNumber(resultInt);
+                channelNumber = int.Parse(result.Substring(result.Length - 2));
+                setupModeSetup.DataSource = GetChannelByNumber(channelNumber);
                 // Data source high threshold
                 setupModeSetup.HighThreshold = QueryDouble("Trigger Violation Setup data source high threshold",
                     ":TRIGger:ADVanced:VIOLation:SETup:HOLD:DSOurce:HTHReshold? CHANnel" +
@@ -156,8 +155,8 @@ namespace TelbeRen.ValiFrame.Instruments {
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:SETup:CSOurce?");
                 if (result.Equals(""))
                     return false;
-                var resultInt = int.Parse(result.Substring(result.Length - 2));
-                setupModeSetup.ClockSource = GetChannelByNumber(resultInt);
+                var channelNumber = int.Parse(result.Substring(result.Length - 2));
+                setupModeSetup.ClockSource = GetChannelByNumber(channelNumber);
                 // Clock Source Edge
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:SETup:CSOurce:EDGE?");
                 if (result.Equals(""))
@@ -175,8 +174,8 @@ namespace TelbeRen.ValiFrame.Instruments {
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:SETup:DSOurce?");
                 if (result.Equals(""))
                     return false;
-                resultInt = int.Parse(result.Substring(result.Length - 2));
-                setupModeSetup.DataSource = GetChannelByNumber(resultInt);
+                channelNumber = int.Parse(result.Substring(result.Length - 2));
+                setupModeSetup.DataSource = GetChannelByNumber(channelNumber);
                 // Data source high threshold
                 setupModeSetup.HighThreshold = QueryDouble("Trigger Violation Setup data source high threshold",
                     ":TRIGger:ADVanced:VIOLation:SETup:SETup:DSOurce:HTHReshold? CHANnel" +
@@ -194,8 +193,8 @@ namespace TelbeRen.ValiFrame.Instruments {
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:SHOLd:CSOurce?");
                 if (result.Equals(""))
                     return false;
-                var resultInt = int.Parse(result.Substring(result.Length - 2));
-                setupModeSetup.ClockSource = GetChannelByNumber(resultInt);
+                var channelNumber = int.Parse(result.Substring(result.Length - 2));
+                setupModeSetup.ClockSource = GetChannelByNumber(channelNumber);
                 // Clock Source Edge
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:SHOLd:CSOurce:EDGE?");
                 if (result.Equals(""))
@@ -213,8 +212,8 @@ namespace TelbeRen.ValiFrame.Instruments {
                 result = QueryString(":TRIGger:ADVanced:VIOLation:SETup:SHOLd:DSOurce?");
                 if (result.Equals(""))
                     return false;
-                resultInt = int.Parse(result.Substring(result.Length - 2));
-                setupModeSetup.DataSource = GetChannelByNumber(resultInt);
+                channelNumber = int.Parse(result.Substring(result.Length - 2));
+                setupModeSetup.DataSource = GetChannelByNumber(channelNumber);
                 // Data source threshold high
                 setupModeSetup.HighThreshold = QueryDouble("Trigger Violation Setup data source high threshold",
                     ":TRIGger:ADVanced:VIOLation:SETup:SHOLd:DSOurce:HTHReshold? CHANnel" +
@@ -250,12 +249,12 @@ namespace TelbeRen.ValiFrame.Instruments {
             SendCommand(":TRIGger:ADVanced:VIOLation:MODE TRANsition");
             // The time limit goes to either LTHan or GTHan, depending on LessThan, and is spliced
             // into the combined command below.
-            var temp = "";
+            var timeLimitCommand = "";
             if (transitionSetup.LessThan)
-                temp = ":TRIGger:ADVanced:VIOLation:TRANsition:LTHan " +
+                timeLimitCommand = ":TRIGger:ADVanced:VIOLation:TRANsition:LTHan " +
                        transitionSetup.Time.ToScpiString();
             else
-                temp = ":TRIGger:ADVanced:VIOLation:TRANsition:GTHan " +
+                timeLimitCommand = ":TRIGger:ADVanced:VIOLation:TRANsition:GTHan " +
                        transitionSetup.Time.ToScpiString();
             // Thresholds, time limit, source and type are sent as one semicolon-joined command,
             // with each part as a full ":"-rooted path.
@@ -265,7 +264,7 @@ namespace TelbeRen.ValiFrame.Instruments {
                         ";:TRIGger:ADVanced:VIOLation:TRANsition:SOURce:LTHReshold CHANnel" +
                         transitionSetup.ChannelLowThreshold + "," +
                         transitionSetup.LowThreshold.ToScpiString() + ";" +
-                        temp +
+                        timeLimitCommand +
                         ";:TRIGger:ADVanced:VIOLation:TRANsition:SOURce " +
                         transitionSetup.Source +
                         ";:TRIGger:ADVanced:VIOLation:TRANsition:TYPE " +
@@ -355,8 +354,8 @@ namespace TelbeRen.ValiFrame.Instruments {
             if (result.Equals(""))
                 return false;
             // Same two-character channel parse as the setup read; a non-numeric tail throws.
-            var resultInt = int.Parse(result.Substring(result.Length - 2));
-            transitionSetup.Source = GetChannelByNumber(resultInt);
+            var channelNumber = int.Parse(result.Substring(result.Length - 2));
+            transitionSetup.Source = GetChannelByNumber(channelNumber);
             // Source threshold high
             transitionSetup.HighThreshold = QueryDouble("Trigger Violation Transition high threshold",
                 ":TRIGger:ADVanced:VIOLation:TRANsition:SOURce:HTHReshold? CHANnel" +
@@ -664,9 +663,9 @@ namespace TelbeRen.ValiFrame.Instruments {
                     // The count is reduced by one only while it stays above zero, so a single
                     // graticule is never set to zero. Any failure reading or setting it is
                     // swallowed, so the mask load itself still counts as done.
-                    var timeout = (GetNumberOfGraticule() - 1);
-                    if (timeout > 0)
-                        SetNumberOfGraticule(timeout);
+                    var graticules = GetNumberOfGraticule() - 1;
+                    if (graticules > 0)
+                        SetNumberOfGraticule(graticules);
                 }
                 catch {
                 }
@@ -694,13 +693,13 @@ namespace TelbeRen.ValiFrame.Instruments {
         public void SetMaskUnit(MaskUnitE unit) {
             if (!Connected)
                 return;
-            string temp;
+            string unitKeyword;
             // Every unit other than Current is sent as DIV.
             if (unit == MaskUnitE.Current)
-                temp = "CURR";
+                unitKeyword = "CURR";
             else
-                temp = "DIV";
-            SendCommand(":MTES:AMAS:UNIT " + temp);
+                unitKeyword = "DIV";
+            SendCommand(":MTES:AMAS:UNIT " + unitKeyword);
         }
 
         /// <summary>
@@ -848,9 +847,9 @@ namespace TelbeRen.ValiFrame.Instruments {
                 else
                     SendCommand(":DISP:MAIN ON");
                 try {
-                    var timeout = (GetNumberOfGraticule() - 1);
-                    if (timeout > 0)
-                        SetNumberOfGraticule(timeout);
+                    var graticules = GetNumberOfGraticule() - 1;
+                    if (graticules > 0)
+                        SetNumberOfGraticule(graticules);
                 }
                 catch {
                 }

@@ -258,11 +258,11 @@ namespace TelbeRen.ValiFrame.Instruments
             // A mean above 1E9 is taken to mean no valid result. The scope reports this with a
             // very large placeholder value. The method waits one extra 5 s and tries again, and
             // throws if the second read still exceeds the limit.
-            if (result > 1E9)
+            if (result > VFAgDsoConst.LargestExpectedNumber)
             {
                 System.Threading.Thread.Sleep(5000);
                 result = GetResult("V max", source, ScopeSourceE.HistAcquire).Mean;
-                if (result > 1E9)
+                if (result > VFAgDsoConst.LargestExpectedNumber)
                 {
                     Log.Critical("V max measurement failed. No valid signals were found.");
                     throw new System.ApplicationException("V max measurement failed. No valid signals were found.");
@@ -282,7 +282,7 @@ namespace TelbeRen.ValiFrame.Instruments
             result = GetResult("V max", source, ScopeSourceE.HistAcquire).Mean;
 
             // Unlike MeasureVMax, there is no retry here. The first invalid result throws.
-            if (result > 1E9)
+            if (result > VFAgDsoConst.LargestExpectedNumber)
             {
                 Log.Critical("V max measurement failed. No valid signals were found.");
                 throw new System.ApplicationException("V max measurement failed. No valid signals were found.");
@@ -293,13 +293,11 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public double MeasureVMiddle(ScopeSourceE source, VFScopeMeasurementSetup measurementSetup, double integrationTimeInSeconds)
         {
-            double result = 0;
             SetMeasurementParameter(measurementSetup);
             SendCommand(":MEAS:VMID " + source.ToString());
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
-            result = GetResult("V middle", source, ScopeSourceE.HistAcquire).Mean;
-            return result;
+            return GetResult("V middle", source, ScopeSourceE.HistAcquire).Mean;
         }
 
         public double MeasureVMiddleRepeated(ScopeSourceE source, double integrationTimeInSeconds)
@@ -319,12 +317,12 @@ namespace TelbeRen.ValiFrame.Instruments
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
             result = GetResult("V min", source, ScopeSourceE.HistAcquire).Mean;
-            if (result > 1E9)
+            if (result > VFAgDsoConst.LargestExpectedNumber)
             {
                 // one more try
                 System.Threading.Thread.Sleep(5000);
                 result = GetResult("V min", source, ScopeSourceE.HistAcquire).Mean;
-                if (result > 1E9)
+                if (result > VFAgDsoConst.LargestExpectedNumber)
                 {
                     Log.Critical("V min measurement failed. No valid signals were found.");
                     throw new System.ApplicationException("V min measurement failed. No valid signals were found.");
@@ -336,45 +334,37 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public double MeasureVMinRepeated(ScopeSourceE source, double integrationTimeInSeconds)
         {
-            double result = 0;
             ClearDisplay();
 
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
             // There is no 1E9 validity check here, so a placeholder value for "no result" is
             // returned to the caller unchanged.
-            result = GetResult("V min", source, ScopeSourceE.HistAcquire).Mean;
-            return result;
+            return GetResult("V min", source, ScopeSourceE.HistAcquire).Mean;
         }
 
 
         public double MeasureVPP(ScopeSourceE source, VFScopeMeasurementSetup measurementSetup, double integrationTimeInSeconds)
         {
-            double result;
             SetMeasurementParameter(measurementSetup);
             SendCommand(":MEAS:VPP " + source.ToString());
 
-            result = GetVPP(source, integrationTimeInSeconds);
-
-            return result;
+            return GetVPP(source, integrationTimeInSeconds);
         }
 
         public double MeasureVPPRepeated(ScopeSourceE source, double integrationTimeInSeconds)
         {
-            double result;
             ClearDisplay();
 
-            result = GetVPP(source, integrationTimeInSeconds);
-
-            return result;
+            return GetVPP(source, integrationTimeInSeconds);
         }
 
         private double GetVPP(ScopeSourceE source, double integrationTimeInSeconds)
         {
             double result = 0;
 
-            // The loop polls every 250 ms until the mean stops equalling 9.99999E37, the value
-            // shown here for "no result yet", for at most 5 s; a source that never produces a
+            // The loop polls every 250 ms until the mean stops equalling Infinite, the value the
+            // scope reports for "no result yet", for at most 5 s; a source that never produces a
             // result then throws. The match is an exact double compare, so a slightly different
             // placeholder would not stop the loop.
             int polls = 0;
@@ -382,8 +372,8 @@ namespace TelbeRen.ValiFrame.Instruments
             {
                 System.Threading.Thread.Sleep(250);
                 result = GetResult("V p-p", source, ScopeSourceE.HistAcquire).Mean;
-            } while (result == 9.99999E037 && ++polls < 20);
-            if (result == 9.99999E037)
+            } while (result == Infinite && ++polls < 20);
+            if (result == Infinite)
             {
                 Log.Critical("V p-p measurement failed. No valid signals were found.");
                 throw new System.ApplicationException("V p-p measurement failed. No valid signals were found.");
@@ -392,8 +382,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
 
-            result = GetResult("V p-p", source, ScopeSourceE.HistAcquire).Mean;
-            return result;
+            return GetResult("V p-p", source, ScopeSourceE.HistAcquire).Mean;
 
         }
 
@@ -436,8 +425,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // wait for result so that statistics are reset
             System.Threading.Thread.Sleep((int)(integrationTimeInSeconds * 1000));
 
-            result = this.QueryDouble("Voltage RMS", parameter);
-            return result;
+            return this.QueryDouble("Voltage RMS", parameter);
 
         }
 
@@ -530,7 +518,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // The repeated variant reads the statistics mean and rejects values above 1E9. The
             // first-time variant returns the raw query result without this check.
             double result = GetResult("DDPWS", source, ScopeSourceE.HistAcquire).Mean;
-            if (result > 1E9)
+            if (result > VFAgDsoConst.LargestExpectedNumber)
             {
                 Log.Critical("DDPWS measurement failed. No valid signals were found.");
                 throw new System.ApplicationException("DDPWS measurement failed. No valid signals were found.");
@@ -716,7 +704,7 @@ namespace TelbeRen.ValiFrame.Instruments
         public int GetHistogramPeakHits()
         {
             // 10000 is returned when the instrument is disconnected.
-            int result = 10000;
+            int result = VFAgDsoConst.OfflineHitsNumber;
 
             if (Connected)
             {
@@ -746,7 +734,7 @@ namespace TelbeRen.ValiFrame.Instruments
        
         public int GetHistogramHits()
         {
-            int result = 10000;
+            int result = VFAgDsoConst.OfflineHitsNumber;
 
             if (Connected)
             {
@@ -828,24 +816,24 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            string result = "";
+            string prefix = "";
 
             switch (source)
             {
                 case HistogramSourceE.Channel:
-                    result = "CHAN";
+                    prefix = "CHAN";
                     break;
                 case HistogramSourceE.Function:
-                    result = "FUNC";
+                    prefix = "FUNC";
                     break;
                 case HistogramSourceE.WaveformMemory:
-                    result = "WMEM";
+                    prefix = "WMEM";
                     break;
             }
 
             // Sources outside the three handled cases send an empty prefix, so only the number is
             // sent, for example ":HIST:WIND:SOUR 1".
-            SendCommand(":HIST:WIND:SOUR " + result + number);
+            SendCommand(":HIST:WIND:SOUR " + prefix + number);
 
             // The cached source and mode fields are written only after a successful send, and are
             // left unchanged while disconnected.
@@ -899,20 +887,20 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            string result = "";
+            string keyword = "";
             switch (mode)
             {
                 case HistogramModeE.Off:
-                    result = "OFF";
+                    keyword = "OFF";
                     break;
                 case HistogramModeE.Measure:
-                    result = "MEAS";
+                    keyword = "MEAS";
                     break;
                 case HistogramModeE.Waveform:
-                    result = "WAV";
+                    keyword = "WAV";
                     break;
             }
-            SendCommand(":HIST:MODE " + result);
+            SendCommand(":HIST:MODE " + keyword);
 
             m_HistogramMode = mode;
         }
@@ -1000,7 +988,7 @@ namespace TelbeRen.ValiFrame.Instruments
             if (!Connected)
                 return;
 
-            SendCommand(":TIMebase:REFerence " + delayReference.ToString()); ;
+            SendCommand(":TIMebase:REFerence " + delayReference.ToString());
 
         }
 
@@ -1129,8 +1117,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         public DsoTriggerModeE GetTriggerMode()
         {
-            string result = "";
-            result = QueryString(":TRIGger:MODE?");
+            string result = QueryString(":TRIGger:MODE?");
 
             // Replies other than EDGE or GLIT prefixes, including unknown or empty ones, are all
             // reported as Pattern.

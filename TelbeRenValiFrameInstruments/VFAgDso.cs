@@ -277,8 +277,8 @@ namespace TelbeRen.ValiFrame.Instruments
                 minSupportedBandwidth = GetBandwidth(model, "UXR", expectedNumberOfBandwidthDigits: 3);
 
             // UXR models above 33 GHz count as Senior, everything else as Junior; offline the
-            // bandwidth comes from the three digits after "UXR" in the model, e.g. UXR0702 gives
-            // 702 GHz? No: the digits are read as GHz, so "UXR070" parses 70 GHz.
+            // bandwidth comes from the three digits after "UXR" in the model, read as GHz, e.g.
+            // UXR0702 gives 70 GHz.
             if (minSupportedBandwidth > MinBandwidthUxrSenior)
             {
                 return SeriesE._UXR_Senior_Series;
@@ -534,13 +534,13 @@ namespace TelbeRen.ValiFrame.Instruments
         {
             // SingleOrDefault throws if two entries share a source, so each source must appear at
             // most once.
-            IVFAgDsoChannel TargetChannel = m_Channels.SingleOrDefault(_channel => _channel.Source == source);
-            if (TargetChannel != null)
-                return TargetChannel;
+            IVFAgDsoChannel targetChannel = m_Channels.SingleOrDefault(channel => channel.Source == source);
+            if (targetChannel != null)
+                return targetChannel;
 
-            IVFAgDsoChannel TargetFunction = m_Functions.SingleOrDefault(_function => _function.Source == source);
-            if (TargetFunction != null)
-                return TargetFunction;
+            IVFAgDsoChannel targetFunction = m_Functions.SingleOrDefault(function => function.Source == source);
+            if (targetFunction != null)
+                return targetFunction;
 
             throw new ApplicationException($"DSO source {source} does not exist.");
         }
@@ -893,18 +893,18 @@ namespace TelbeRen.ValiFrame.Instruments
             // The test-limits reply is parsed as "min:max"; 90k-family scopes return plain
             // numbers, others go through Fix80kScientificFormatString first. Offline the reply
             // defaults to 10 Sa/s to 80 GSa/s.
-            var tmp = GetMinMaxString(":ACQ:SRAT:TESTLIMITS", "1,<numeric>1.0E+01:8.00E+10").Trim('\n').Split(':');
+            var limits = GetMinMaxString(":ACQ:SRAT:TESTLIMITS", "1,<numeric>1.0E+01:8.00E+10").Trim('\n').Split(':');
             string minStr, maxStr;
 
             if (Is90kScope)
             {
-                minStr = tmp[0];
-                maxStr = tmp[1];
+                minStr = limits[0];
+                maxStr = limits[1];
             }
             else
             {
-                minStr = Fix80kScientificFormatString(tmp[0]);
-                maxStr = Fix80kScientificFormatString(tmp[1]);
+                minStr = Fix80kScientificFormatString(limits[0]);
+                maxStr = Fix80kScientificFormatString(limits[1]);
             }
 
             minValue = double.Parse(minStr, CultureInfo.InvariantCulture);

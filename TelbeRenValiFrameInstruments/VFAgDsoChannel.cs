@@ -20,7 +20,7 @@ namespace TelbeRen.ValiFrame.Instruments
                 // The test depends on FUNCtion1 through FUNCtion16 being consecutive in
                 // ScopeSourceE. Any source whose numeric value falls between them counts as a
                 // function.
-                return ((int)m_Source) >= (int)ScopeSourceE.FUNCtion1 && ((int)m_Source) <= (int)ScopeSourceE.FUNCtion16;
+                return m_Source >= ScopeSourceE.FUNCtion1 && m_Source <= ScopeSourceE.FUNCtion16;
             }
         }
 
@@ -29,7 +29,7 @@ namespace TelbeRen.ValiFrame.Instruments
         /// Constructor.
         /// </summary>
         /// <param name="parent">Parent instrument</param>
-        /// <param name="chan">Channel number</param>
+        /// <param name="channel">Channel number</param>
         internal VFAgDsoChannel(VFAgDso parent, ScopeSourceE source, int channel, bool isFunction)
             : base(parent, channel)
         {
@@ -153,7 +153,7 @@ namespace TelbeRen.ValiFrame.Instruments
             // prefix test relies on the constructor having built m_Chan from the isFunction flag.
             if (m_Chan.StartsWith(":FUNC"))
             {
-                SendCommand(m_Chan + ":RANG " + (scale * 8.0).ToScpiString());
+                SendCommand(m_Chan + ":RANG " + (scale * m_Parent.NumberOfVerticalDivisions).ToScpiString());
             }
             else
             {
