@@ -202,9 +202,9 @@ namespace TelbeRen.WpfApplicationBase
         {
 
             VFInformationCollector collector = new VFInformationCollector();
-            string win = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+            string desktop = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
             // Fixed file name, so each crash overwrites the previous package.
-            string zipPath = System.IO.Path.Combine(win, "TelbeRen_ErrorLog_Please_send_to_support@vendor.example.zip");
+            string zipPath = System.IO.Path.Combine(desktop, "TelbeRen_ErrorLog_Please_send_to_support@vendor.example.zip");
             string directory = VFDirectories.Exception;
             collector.SaveInformationToFiles(directory, e.Exception, zipPath);
 

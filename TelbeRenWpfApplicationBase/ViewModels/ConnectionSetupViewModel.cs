@@ -1,4 +1,5 @@
 using TelbeRen.FrameGeneratorWpfBase.ViewModels;
+using TelbeRen.WpfUtilities.Constants;
 using TelbeRen.WpfUtilities.Events;
 using TelbeRen.WpfUtilities.Services;
 using Prism.Commands;
@@ -16,7 +17,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
     /// </summary>
     public class ConnectionSetupViewModel : FrameGeneratorViewModelBase, IRegionMemberLifetime, INavigationAware
     {
-        private readonly IEventAggregator _eventAggregrator;
+        private readonly IEventAggregator _eventAggregator;
         private readonly IRegionManager _regionManager;
         private readonly IApplicationCommands _applicationCommands;
 
@@ -90,7 +91,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
             // stays disabled, since IsPageEnabled is never set.
             if (ValiFrame.Base.ProgramInformation.StandardLabelShort != null)
             {
-                _regionManager.RequestNavigate("DynamicConnectionRegion", "DynamicConnectionView", OnNavigationAttemptCompleted);
+                _regionManager.RequestNavigate(Constants.DynamicConnectionRegion, Constants.DynamicConnectionView, OnNavigationAttemptCompleted);
             }
         }
 
@@ -120,7 +121,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
         {
             // Connecting is done by whichever subscriber handles this event; settings stay
             // editable until ConnectionCompleteEvent arrives.
-            _eventAggregrator.GetEvent<StartConnectionEvent>().Publish();
+            _eventAggregator.GetEvent<StartConnectionEvent>().Publish();
         }
 
         private DelegateCommand m_DisconnectCommand;
@@ -132,7 +133,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
 
         void ExecuteDisconnectCommand()
         {
-            _eventAggregrator.GetEvent<DisconnectConnectionEvent>().Publish();
+            _eventAggregator.GetEvent<DisconnectConnectionEvent>().Publish();
             // Settings are unlocked as soon as disconnect is published, without waiting for
             // confirmation.
             CanModifyConnectionSettings = true;
@@ -140,7 +141,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
 
         public ConnectionSetupViewModel(IEventAggregator ea, IRegionManager rm, IApplicationCommands ac)
         {
-            _eventAggregrator = ea;
+            _eventAggregator = ea;
             _regionManager = rm;
             _applicationCommands = ac;
 
@@ -148,7 +149,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
 
             // A strong subscription on the publisher thread; since the view model is kept alive,
             // it receives every completion.
-            _eventAggregrator.GetEvent<ConnectionCompleteEvent>().Subscribe((ConnectionCompleteEventArgs) =>
+            _eventAggregator.GetEvent<ConnectionCompleteEvent>().Subscribe((args) =>
             {
                 // On connection complete turn off ability to modify connection settings
                 CanModifyConnectionSettings = false;

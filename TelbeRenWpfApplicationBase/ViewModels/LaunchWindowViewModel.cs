@@ -22,11 +22,11 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
     /// </summary>
     public class LaunchWindowViewModel : FrameGeneratorViewModelBase
     {
-        private bool m_isConnectionComplete;
+        private bool m_IsConnectionComplete;
         private bool m_IsConnectionOffline;
         private string m_ConnectionButtonContent = "CONNECT";
         private readonly IRegionManager _regionManager;
-        private readonly IEventAggregator _eventAggregrator;
+        private readonly IEventAggregator _eventAggregator;
         private string m_ApplicationTitle;
         private bool m_IsConnectionView;
         private bool m_IsDebugToolView;
@@ -60,10 +60,10 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
 
         public bool IsConnectionComplete
         {
-            get { return m_isConnectionComplete; }
+            get { return m_IsConnectionComplete; }
             set
             {
-                m_isConnectionComplete = value;
+                m_IsConnectionComplete = value;
                 RaisePropertyChanged(nameof(IsConnectionComplete));
             }
         }
@@ -96,7 +96,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
                     {
                         // Navigation is asynchronous; menu items are updated in the callback, not
                         // here.
-                        _regionManager.RequestNavigate("DynamicLaunchRegion", "ConnectionMainView", NavigatedToConnectionViewCompleted);
+                        _regionManager.RequestNavigate(Constants.DynamicLaunchRegion, Constants.ConnectionMainView, NavigatedToConnectionViewCompleted);
                     }
                 }
             }
@@ -114,7 +114,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
                     SetProperty(ref m_IsDebugToolView, value);
                     if (value)
                     {
-                        _regionManager.RequestNavigate("DynamicLaunchRegion", TelbeRen.WpfUtilities.Constants.Constants.DebugToolMainView, NavigatedToDebugToolViewCompleted);
+                        _regionManager.RequestNavigate(Constants.DynamicLaunchRegion, Constants.DebugToolMainView, NavigatedToDebugToolViewCompleted);
                     }
                 }
             }
@@ -123,7 +123,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
         public LaunchWindowViewModel(IRegionManager rm, IEventAggregator ea, IApplicationCommands applicationCommands)
         {
             _regionManager = rm;
-            _eventAggregrator = ea;
+            _eventAggregator = ea;
             ApplicationTitle = ProgramInformation.Name;
             ea.GetEvent<ConnectionCompleteEvent>().Subscribe(OnConnectionSetupComplete);
             ea.GetEvent<DisconnectCompletedEvent>().Subscribe(OnDisconnect);

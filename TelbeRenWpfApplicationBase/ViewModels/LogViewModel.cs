@@ -103,7 +103,6 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
         {
             // Clears only the displayed list; the log file and logger are untouched.
             uiContext.Send(x => DisplayedLogs.Clear(), null);
-            return;
         }
     }
 }

@@ -1,4 +1,5 @@
 using TelbeRen.ValiFrame.Logging;
+using TelbeRen.WpfUtilities.Constants;
 using TelbeRen.WpfUtilities.Services;
 using Prism.Mvvm;
 using System;
@@ -16,7 +17,7 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
         private IProgress<VFLogSeverityE> m_SeverityReporter;
         private double m_CurrentProgress;
         private double m_ProgressBarValue;
-        private Brush m_ProgressPrimaryBarColor;
+        private Brush m_ProgressBarPrimaryColor;
         private Brush m_ProgressBarSecondaryColor;
         public double ProgressBarValue
         {
@@ -34,11 +35,11 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
         {
             get
             {
-                return m_ProgressPrimaryBarColor;
+                return m_ProgressBarPrimaryColor;
             }
             set
             {
-                SetProperty(ref m_ProgressPrimaryBarColor, value);
+                SetProperty(ref m_ProgressBarPrimaryColor, value);
             }
         }
 
@@ -77,18 +78,18 @@ namespace TelbeRen.WpfApplicationBase.ViewModels
                 case VFLogSeverityE.Warning:
                     // Brushes are looked up by key in the application resources; a missing key
                     // gives null and the cast then yields a null brush.
-                    ProgressBarPrimaryColor = (Brush)System.Windows.Application.Current.Resources["TelbeRenOrange"];
-                    ProgressBarSecondaryColor = (Brush)System.Windows.Application.Current.Resources["WarningOrange"];
+                    ProgressBarPrimaryColor = (Brush)System.Windows.Application.Current.Resources[ResourceKey.TelbeRenOrange];
+                    ProgressBarSecondaryColor = (Brush)System.Windows.Application.Current.Resources[ResourceKey.Warning];
                     break;
                 case VFLogSeverityE.Critical:
-                    ProgressBarPrimaryColor = (Brush)System.Windows.Application.Current.Resources["TelbeRenRed"];
-                    ProgressBarSecondaryColor = (Brush)System.Windows.Application.Current.Resources["CriticalRed"];
+                    ProgressBarPrimaryColor = (Brush)System.Windows.Application.Current.Resources[ResourceKey.TelbeRenRed];
+                    ProgressBarSecondaryColor = (Brush)System.Windows.Application.Current.Resources[ResourceKey.Critical];
                     break;
                 // Any severity other than Warning or Critical, including Info, uses the blue and
                 // green pair.
                 default:
-                    ProgressBarPrimaryColor = (Brush)System.Windows.Application.Current.Resources["TelbeRenBlue"];
-                    ProgressBarSecondaryColor = (Brush)System.Windows.Application.Current.Resources["InfoGreen"];
+                    ProgressBarPrimaryColor = (Brush)System.Windows.Application.Current.Resources[ResourceKey.TelbeRenBlue];
+                    ProgressBarSecondaryColor = (Brush)System.Windows.Application.Current.Resources[ResourceKey.Info];
                     break;
             }
         }
