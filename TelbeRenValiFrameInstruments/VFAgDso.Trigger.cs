@@ -125,8 +125,8 @@ namespace TelbeRen.ValiFrame.Instruments
             // The channel number is read from the last two characters of a CHAN reply.
             if (response.StartsWith("CHAN"))
             {
-                int channelNum = int.Parse(response.Substring(response.Length - 2));
-                triggerSetup.Source = GetChannelByNumber(channelNum);
+                int channelNumber = int.Parse(response.Substring(response.Length - 2));
+                triggerSetup.Source = GetChannelByNumber(channelNumber);
             }
             else if (response.StartsWith("AUX"))
             {
@@ -208,8 +208,8 @@ namespace TelbeRen.ValiFrame.Instruments
             if (response.Equals("")) return false;
             if (response.StartsWith("CHAN"))
             {
-                int num = int.Parse(response.Substring(response.Length - 2));
-                glitchSetup.Source = GetChannelByNumber(num);
+                int channelNumber = int.Parse(response.Substring(response.Length - 2));
+                glitchSetup.Source = GetChannelByNumber(channelNumber);
             }
             else if (response.StartsWith("AUX"))
             {
@@ -303,8 +303,8 @@ namespace TelbeRen.ValiFrame.Instruments
 
             if (response.StartsWith("CHAN"))
             {
-                int num = int.Parse(response.Substring(response.Length - 2));
-                commSetup.Source = GetChannelByNumber(num);
+                int channelNumber = int.Parse(response.Substring(response.Length - 2));
+                commSetup.Source = GetChannelByNumber(channelNumber);
             }
             else if (response.StartsWith("AUX"))
             {
@@ -519,8 +519,8 @@ namespace TelbeRen.ValiFrame.Instruments
             if (response.Equals("")) return false;
             if (response.StartsWith("CHAN"))
             {
-                int num = int.Parse(response.Substring(response.Length - 2));
-                stateSetup.ClockSource = GetChannelByNumber(num);
+                int channelNumber = int.Parse(response.Substring(response.Length - 2));
+                stateSetup.ClockSource = GetChannelByNumber(channelNumber);
             }
             else if (response.StartsWith("DONT"))
             {
